@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using Microsoft.Phone.Tasks;
+using System.Threading;
+
+using TranslationLibrary;
+using CalculatorLibrary;
+
+namespace Calculator {
+	public partial class GeneralSettings : UserControl {
+		/// <summary>
+		/// GeneralSettings lets the user pick the default calculator, stored through
+		/// General_Settings.DefaultCalcInd and saved to DefaultCalc.xml.
+		/// </summary>
+		App app = Application.Current as App;
+
+		General_Settings settings = new General_Settings();
+
+		int selectionChangedCalls = 0;
+
+		/// <summary>
+		/// Named mutex, so any other code that opens "DefaultCalc" waits while the file is written.
+		/// </summary>
+		Mutex MutexDefaultCalc = new Mutex(false, "DefaultCalc");
+
+
+		public GeneralSettings() {
+
+			InitializeComponent();
+
+			// The order of these entries must match the index values DefaultCalcInd uses.
+			defaultCalc.ItemsSource = new List<string>() { 
+				AppResources.TileBasic, 
+				AppResources.TileScientific,
+				AppResources.TileProgrammer,
+				AppResources.TileCurrency,
+				AppResources.TileUnit };
+
+			defaultCalc.SelectedIndex = settings.DefaultCalcInd;
+
+			Binding defaultCalcSettingsBinding = new Binding("DefaultCalcInd");
+			defaultCalcSettingsBinding.Mode = BindingMode.TwoWay;
+			defaultCalcSettingsBinding.Source = settings;
+			defaultCalc.SetBinding(ListPicker.SelectedIndexProperty, defaultCalcSettingsBinding);
+		}
+
+		private void DefaultCalc_SelectionChanged(object sender, SelectionChangedEventArgs e) {
+			// The first two SelectionChanged calls come from filling and binding the picker, not
+			// from the user, so the tile is refreshed and the choice saved only from the third
+			// call on.
+			if (selectionChangedCalls > 1) {
+				// First() throws if there are no active tiles, so the null check below never runs
+				// in that case.
+				ShellTile t = ShellTile.ActiveTiles.First();
+
+				if (t != null) {
+					StandardTileData testTile = new StandardTileData {
+						BackTitle = "",
+						BackContent = "",
+					};
+					t.Update(testTile);
+				}
+
+				SaveDefaultCalc();
+			}
+			selectionChangedCalls++;
+		}
+
+		private void SaveDefaultCalc() {
+			// The mutex is released only if the save returns; an exception here leaves it held.
+			MutexDefaultCalc.WaitOne();
+			FileMethods.SaveToIsolatedStorage(settings.DefaultCalc, "DefaultCalc.xml");
+			MutexDefaultCalc.ReleaseMutex();
+		}
+
+		private void YouTube_Tap(object sender, System.Windows.Input.GestureEventArgs e) {
+			try {
+				WebBrowserTask webBrowserTask = new WebBrowserTask();
+
+				webBrowserTask.Uri = new Uri("http://m.youtube.com/#/watch?v=VDLPT66t-Fs");
+				webBrowserTask.Show();
+			} catch {
+				//No web browser installed.
+			}
+		}
+
+	}
+}
