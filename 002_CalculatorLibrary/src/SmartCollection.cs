@@ -2,15 +2,28 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace CalculatorLibrary
 {
     /// <summary>
-    /// Sorts in place, then raises a single Reset rather than one event per moved item, so bound
-    /// lists redraw once.
+    /// Sorts in place, or refills with AddRange, then raises a single Reset rather than one event per
+    /// moved or added item, so bound lists redraw once.
     /// </summary>
-    public class SortableObservableCollection<T> : ObservableCollection<T>
+    public class SmartCollection<T> : ObservableCollection<T>
     {
+        /// <summary>
+        /// Appends every item, then raises one Reset (with the Count and indexer changes).
+        /// </summary>
+        public void AddRange(IEnumerable<T> range)
+        {
+            foreach (T item in range)
+                Items.Add(item);
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
         /// <summary>
         /// Sorts the items of the collection in ascending order according to the default comparer.
         /// </summary>

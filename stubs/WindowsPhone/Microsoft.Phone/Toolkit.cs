@@ -1,0 +1,258 @@
+// Stand-in for the Windows Phone Toolkit: pickers, lists, context menus and page transitions.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using PhoneStandIn;
+
+namespace Microsoft.Phone.Controls
+{
+    /// <summary>Always shows one of its items: filling an empty picker selects the first.</summary>
+    public class ListPicker : Selector
+    {
+        public static readonly DependencyProperty SelectedIndexProperty = new DependencyProperty("SelectedIndex");
+
+        public object Header { get { return Get<object>(); } set { Set(value); } }
+
+        internal override void OnItemsChanged()
+        {
+            if (SelectedIndex < 0 && ShownItems.Any())
+                SelectedIndex = 0;
+        }
+    }
+
+    public class ListPickerItem : ContentControl
+    {
+    }
+
+    /// <summary>A list whose items can be checked one by one once selection is enabled.</summary>
+    public class MultiselectList : ItemsControl
+    {
+        readonly ScrollViewer scrollViewer = new ScrollViewer();
+
+        public MultiselectList()
+        {
+            SelectedItems = new List<object>();
+        }
+
+        public IList SelectedItems { get; private set; }
+
+        public bool IsSelectionEnabled
+        {
+            get { return Get(false); }
+            set { Set(value); }
+        }
+
+        public event SelectionChangedEventHandler SelectionChanged;
+        public event DependencyPropertyChangedEventHandler IsSelectionEnabledChanged;
+
+        internal override IEnumerable<FrameworkElement> VisualChildren
+        {
+            get { return new FrameworkElement[] { scrollViewer }.Concat(OwnChildren); }
+        }
+
+        internal override void OnValueChanged(string name, object oldValue, object newValue)
+        {
+            if (name != "IsSelectionEnabled")
+                return;
+            if (!(bool)newValue && SelectedItems.Count > 0)
+            {
+                var removed = SelectedItems.Cast<object>().ToList();
+                SelectedItems.Clear();
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(removed, new List<object>()));
+            }
+            IsSelectionEnabledChanged?.Invoke(this, new DependencyPropertyChangedEventArgs(oldValue, newValue));
+        }
+
+        internal override void OnItemsChanged()
+        {
+            var gone = SelectedItems.Cast<object>().Where(i => !ShownItems.Contains(i)).ToList();
+            gone.ForEach(SelectedItems.Remove);
+        }
+
+        /// <summary>Checks or unchecks an item, enabling selection first as the phone does.</summary>
+        internal void Toggle(object item)
+        {
+            IsSelectionEnabled = true;
+            bool selected = SelectedItems.Contains(item);
+            if (selected)
+                SelectedItems.Remove(item);
+            else
+                SelectedItems.Add(item);
+            var changed = new List<object> { item };
+            SelectionChanged?.Invoke(this, selected ? new SelectionChangedEventArgs(changed, new List<object>())
+                                                    : new SelectionChangedEventArgs(new List<object>(), changed));
+        }
+    }
+
+    public class GroupViewOpenedEventArgs : EventArgs
+    {
+    }
+
+    public class GroupViewClosingEventArgs : EventArgs
+    {
+    }
+
+    /// <summary>
+    /// A long list, grouped unless IsFlatList: each group shows its header (GroupHeaderTemplate)
+    /// and then its items. Selecting an item raises SelectionChanged.
+    /// </summary>
+    public class LongListSelector : Selector
+    {
+        public bool IsFlatList { get { return Get(false); } set { Set(value); Regenerate(); } }
+        public DataTemplate GroupHeaderTemplate { get { return Get<DataTemplate>(); } set { Set(value); } }
+        public DataTemplate GroupItemTemplate { get { return Get<DataTemplate>(); } set { Set(value); } }
+
+        public event EventHandler<GroupViewOpenedEventArgs> GroupViewOpened;
+        public event EventHandler<GroupViewClosingEventArgs> GroupViewClosing;
+
+        internal override IEnumerable<object> ShownItems
+        {
+            get
+            {
+                if (ItemsSource == null || IsFlatList)
+                    return base.ShownItems;
+                return ItemsSource.Cast<object>().SelectMany(group => new[] { new Group(group) }.Concat(((IEnumerable)group).Cast<object>()));
+            }
+        }
+
+        internal override FrameworkElement CreateContainer(object item)
+        {
+            var group = item as Group;
+            if (group == null)
+                return base.CreateContainer(item);
+            return GroupHeaderTemplate == null ? null : GroupHeaderTemplate.Build(group.Value);
+        }
+
+        internal override IEnumerable<object> SelectableItems
+        {
+            get { return ShownItems.Where(item => !(item is Group)); }
+        }
+
+        /// <summary>Marks a group's place among the items, so the group shows its header there.</summary>
+        class Group
+        {
+            internal readonly object Value;
+
+            internal Group(object value)
+            {
+                Value = value;
+            }
+
+            public override bool Equals(object obj)
+            {
+                return obj is Group && ((Group)obj).Value == Value;
+            }
+
+            public override int GetHashCode()
+            {
+                return Value.GetHashCode();
+            }
+        }
+    }
+
+    [System.Windows.Markup.ContentProperty("Items")]
+    public class ContextMenu : ItemsControl
+    {
+        public bool IsOpen
+        {
+            get { return Get(false); }
+            set { Set(value); }
+        }
+
+        public event RoutedEventHandler Opened;
+        public event RoutedEventHandler Closed;
+
+        internal override void OnValueChanged(string name, object oldValue, object newValue)
+        {
+            if (name != "IsOpen")
+                return;
+            if ((bool)newValue)
+            {
+                Handset.Current.OpenMenu = this;
+                Opened?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            }
+            else
+            {
+                if (Handset.Current.OpenMenu == this)
+                    Handset.Current.OpenMenu = null;
+                Closed?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            }
+        }
+    }
+
+    public class MenuItem : ButtonBase
+    {
+        public object Header { get { return Get<object>(); } set { Set(value); } }
+
+        internal override void OnClick()
+        {
+            base.OnClick();
+            var menu = Parent as ContextMenu;
+            if (menu != null)
+                menu.IsOpen = false;
+        }
+    }
+
+    public static class ContextMenuService
+    {
+        public static ContextMenu GetContextMenu(DependencyObject element)
+        {
+            return (ContextMenu)element.GetValue("ContextMenuService.ContextMenu");
+        }
+    }
+
+    public interface ITransition
+    {
+        event EventHandler Completed;
+        void Begin();
+        void Stop();
+    }
+
+    /// <summary>Animations do not animate here: Begin completes on the UI queue.</summary>
+    class CompletedTransition : ITransition
+    {
+        public event EventHandler Completed;
+
+        public void Begin()
+        {
+            Deployment.Current.Dispatcher.BeginInvoke(() => Completed?.Invoke(this, EventArgs.Empty));
+        }
+
+        public void Stop()
+        {
+        }
+    }
+
+    public abstract class TransitionElement
+    {
+        public ITransition GetTransition(UIElement element)
+        {
+            return new CompletedTransition();
+        }
+    }
+
+    public enum SlideTransitionMode { SlideUpFadeIn, SlideUpFadeOut, SlideDownFadeIn, SlideDownFadeOut, SlideLeftFadeIn, SlideLeftFadeOut, SlideRightFadeIn, SlideRightFadeOut }
+
+    public enum SwivelTransitionMode { In, Out, BackwardIn, BackwardOut, ForwardIn, ForwardOut, FullScreenIn, FullScreenOut }
+
+    public enum TurnstileTransitionMode { BackwardIn, BackwardOut, ForwardIn, ForwardOut }
+
+    public class SlideTransition : TransitionElement
+    {
+        public SlideTransitionMode Mode { get; set; }
+    }
+
+    public class SwivelTransition : TransitionElement
+    {
+        public SwivelTransitionMode Mode { get; set; }
+    }
+
+    public class TurnstileTransition : TransitionElement
+    {
+        public TurnstileTransitionMode Mode { get; set; }
+    }
+}
