@@ -62,7 +62,7 @@ namespace Calculator
             base.OnNavigatedTo(e);
 
             SwivelTransition st = new SwivelTransition();
-            st.Mode = SwivelTransitionMode.FrontIn;
+            st.Mode = SwivelTransitionMode.BackwardIn;
             PhoneApplicationPage pg = (((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage);
             ITransition trans = st.GetTransition(pg);
             trans.Completed += delegate
@@ -122,7 +122,7 @@ namespace Calculator
             if (!contextMenuOpen)
             {
                 SwivelTransition st = new SwivelTransition();
-                st.Mode = SwivelTransitionMode.BackOut;
+                st.Mode = SwivelTransitionMode.BackwardOut;
                 PhoneApplicationPage pg = (((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage);
                 ITransition trans = st.GetTransition(pg);
                 trans.Completed += delegate
@@ -200,7 +200,7 @@ namespace Calculator
 
                 // Navigate 
                 SwivelTransition st = new SwivelTransition();
-                st.Mode = SwivelTransitionMode.BackOut;
+                st.Mode = SwivelTransitionMode.BackwardOut;
                 PhoneApplicationPage pg = (((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage);
                 ITransition trans = st.GetTransition(pg);
                 trans.Completed += delegate
@@ -308,7 +308,7 @@ namespace Calculator
 
                 // Navigate 
                 SwivelTransition st = new SwivelTransition();
-                st.Mode = SwivelTransitionMode.BackOut;
+                st.Mode = SwivelTransitionMode.BackwardOut;
                 PhoneApplicationPage pg = (((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage);
                 ITransition trans = st.GetTransition(pg);
                 trans.Completed += delegate

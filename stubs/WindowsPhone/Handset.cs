@@ -30,7 +30,7 @@ namespace PhoneStandIn
             Current = this;
             manifest = XElement.Load(Path.Combine(AppContext.BaseDirectory, "WMAppManifest.xml"));
             this.appAssembly = appAssembly;
-            Tiles.Add(new ShellTile(new Uri(DefaultPage, UriKind.Relative)));
+            Tiles.Add(new ShellTile(new Uri("/", UriKind.Relative)));
         }
 
         public static Handset Current { get; private set; }
@@ -39,7 +39,7 @@ namespace PhoneStandIn
         readonly string appAssembly;
         Dispatcher dispatcher;
         Application app;
-        int tasksShown;
+        int tasksShown, errorsShown;
 
         internal readonly List<ShellTile> Tiles = new List<ShellTile>();
         internal readonly List<ShellTile> ChangedTiles = new List<ShellTile>();
@@ -58,7 +58,7 @@ namespace PhoneStandIn
 
         string DefaultPage
         {
-            get { return (string)manifest.Descendants("DefaultTask").First().Attribute("NavigationPage"); }
+            get { return "/" + (string)manifest.Descendants("DefaultTask").First().Attribute("NavigationPage"); }
         }
 
         internal class Box
@@ -347,7 +347,7 @@ namespace PhoneStandIn
         }
 
         /// <summary>The elements on the screen, parents first: only the selected pivot item, no closed menus, nothing hidden.</summary>
-        IEnumerable<FrameworkElement> Shown(FrameworkElement element)
+        static IEnumerable<FrameworkElement> Shown(FrameworkElement element)
         {
             if (element == null || element.Visibility != Visibility.Visible || element.Opacity <= 0)
                 yield break;
@@ -372,6 +372,7 @@ namespace PhoneStandIn
             var shown = Screen.ToList();
             return shown.FirstOrDefault(e => e.Name == target && IsHitTestable(e))
                 ?? shown.FirstOrDefault(e => e.Name == target)
+                ?? shown.FirstOrDefault(e => e is ButtonBase && Text(e) == target && IsHitTestable(e))
                 ?? shown.FirstOrDefault(e => !(e is Panel) && Text(e) == target && IsHitTestable(e));
         }
 
@@ -400,9 +401,12 @@ namespace PhoneStandIn
                 return ((Slider)element).Value.ToString();
             if (element is ToggleButton)
                 return (((ToggleButton)element).IsChecked == true ? "[x] " : "[ ] ") + ((ToggleButton)element).Content;
-            if (element is ContentControl && ((ContentControl)element).Content is string)
-                return (string)((ContentControl)element).Content;
-            return null;
+            var content = element as ContentControl;
+            if (content == null || content is PivotItem || content is ScrollViewer)
+                return null;
+            if (content.Content is FrameworkElement)
+                return string.Join(" ", Shown((FrameworkElement)content.Content).Select(Text).Where(t => !string.IsNullOrEmpty(t)));
+            return content.Content == null ? null : Convert.ToString(content.Content);
         }
 
         /// <summary>The screen as text: the page, each shown named element, keys, lists, the open box or menu, the app bar, and what changed outside the app.</summary>
@@ -422,9 +426,9 @@ namespace PhoneStandIn
             foreach (var task in Tasks.Skip(tasksShown))
                 text.AppendLine("task: " + task);
             tasksShown = Tasks.Count;
-            foreach (var error in Errors)
+            foreach (var error in Errors.Skip(errorsShown))
                 text.AppendLine("error: " + error);
-            Errors.Clear();
+            errorsShown = Errors.Count;
             return text.ToString();
         }
 

@@ -57,6 +57,7 @@ namespace System.Windows.Controls
         }
     }
 
+    [ContentProperty("Content")]
     public class UserControl : Control
     {
         public UIElement Content
@@ -167,6 +168,7 @@ namespace System.Windows.Controls
         }
     }
 
+    [ContentProperty("Text")]
     public class TextBlock : FrameworkElement
     {
         public string Text { get { return Get(""); } set { Set(value ?? ""); } }
@@ -269,6 +271,15 @@ namespace System.Windows.Controls
     }
 
     public class Grid : Panel
+    {
+    }
+
+    /// <summary>Grid rows and columns are kept, not laid out.</summary>
+    public class RowDefinition : DependencyObject
+    {
+    }
+
+    public class ColumnDefinition : DependencyObject
     {
     }
 

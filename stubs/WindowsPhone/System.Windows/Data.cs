@@ -58,6 +58,8 @@ namespace System.Windows.Data
                     return new Uri(text, UriKind.RelativeOrAbsolute);
                 if (type == typeof(FontFamily))
                     return new FontFamily(text);
+                if (type == typeof(Input.InputScope))
+                    return new Input.InputScope { Names = { new Input.InputScopeName { NameValue = (Input.InputScopeNameValue)Enum.Parse(typeof(Input.InputScopeNameValue), text) } } };
                 if (text == "Auto" && type == typeof(double))
                     return double.NaN;
             }

@@ -226,6 +226,8 @@ namespace System.Windows
         }
     }
 
+    /// <summary>Its setters give the element values it does not set itself.</summary>
+    [System.Windows.Markup.ContentProperty("Setters")]
     public class Style
     {
         public Style()
@@ -233,7 +235,6 @@ namespace System.Windows
             Setters = new List<Setter>();
         }
 
-        public Type TargetType { get; set; }
         public List<Setter> Setters { get; private set; }
 
         internal void ApplyTo(DependencyObject element)

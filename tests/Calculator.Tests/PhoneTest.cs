@@ -1,0 +1,63 @@
+using System;
+using System.Globalization;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using PhoneStandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Calculator.Tests
+{
+    /// <summary>
+    /// A job test: a fresh install (an empty store) on a phone set to en-GB, launched as the host
+    /// launches it, with the trial box answered. Gestures must succeed, and the app must end
+    /// without an unhandled exception.
+    /// </summary>
+    public abstract class PhoneTest : IDisposable
+    {
+        protected readonly Handset Phone;
+
+        protected PhoneTest()
+        {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-GB");
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                store.Remove();
+            Phone = new Handset();
+            Launch();
+        }
+
+        protected void Launch()
+        {
+            Phone.Launch();
+            Assert.Null(Phone.Answer(0));
+        }
+
+        protected void Restart()
+        {
+            Phone.Quit();
+            Launch();
+        }
+
+        /// <summary>Taps each target in turn.</summary>
+        protected void Tap(params string[] targets)
+        {
+            foreach (string target in targets)
+                Assert.Null(Phone.Tap(target));
+        }
+
+        /// <summary>The text the screen shows for a named element (null when it is not shown).</summary>
+        protected string Shown(string name)
+        {
+            string line = Phone.Show().Split('\n').FirstOrDefault(l => l.StartsWith(name + ": "));
+            return line?.Substring(name.Length + 2).TrimEnd('\r');
+        }
+
+        public virtual void Dispose()
+        {
+            Phone.Quit();
+            Microsoft.Phone.Marketplace.LicenseInformation.SetPaidForTest(false);
+            Assert.Empty(Phone.Errors);
+        }
+    }
+}
