@@ -265,13 +265,19 @@ namespace PhoneStandIn
             return result;
         }
 
-        /// <summary>Picks item n (from 0) of a pivot, picker or list; in a multi-select list, checks or unchecks it.</summary>
+        /// <summary>Picks item n (from 0) of a pivot, picker or list (in a multi-select list, checks or unchecks it), or moves a slider to n.</summary>
         public string Select(string target, int index)
         {
             string result = null;
             Do(() =>
             {
                 var element = Find(target);
+                var slider = element as Slider;
+                if (slider != null)
+                {
+                    slider.Value = index;
+                    return;
+                }
                 var multiselect = element as MultiselectList;
                 var selector = element as Selector;
                 var items = multiselect != null ? multiselect.ShownItems.ToList() : selector?.SelectableItems.ToList();
@@ -373,6 +379,7 @@ namespace PhoneStandIn
             return shown.FirstOrDefault(e => e.Name == target && IsHitTestable(e))
                 ?? shown.FirstOrDefault(e => e.Name == target)
                 ?? shown.FirstOrDefault(e => e is ButtonBase && Text(e) == target && IsHitTestable(e))
+                ?? shown.FirstOrDefault(e => Ancestors(e).Any(a => a.Parent is ItemsControl) && Text(e) == target && IsHitTestable(e))
                 ?? shown.FirstOrDefault(e => !(e is Panel) && Text(e) == target && IsHitTestable(e));
         }
 

@@ -31,10 +31,13 @@ namespace System.Windows
             return values.TryGetValue(name, out value) ? (T)value : defaultValue;
         }
 
+        /// <summary>Stores a value; setting the value a property already has (its default too) changes nothing.</summary>
         protected void Set(object value, [CallerMemberName] string name = null)
         {
             object old;
-            if (values.TryGetValue(name, out old) && Equals(old, value))
+            if (!values.TryGetValue(name, out old))
+                old = GetType().GetProperty(name)?.GetValue(this);
+            if (Equals(old, value) && (values.ContainsKey(name) || name != "DataContext"))
                 return;
             values[name] = value;
             OnValueChanged(name, old, value);

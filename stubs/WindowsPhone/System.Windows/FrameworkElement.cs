@@ -76,10 +76,12 @@ namespace System.Windows
         public double ActualHeight { get { return 0; } }
         public DependencyObject Parent { get; internal set; }
 
+        ResourceDictionary resources;
+
         public ResourceDictionary Resources
         {
-            get { return Get<ResourceDictionary>() ?? (ResourceDictionary)(Resources = new ResourceDictionary()); }
-            set { Set(value); }
+            get { return resources ?? (resources = new ResourceDictionary()); }
+            set { resources = value; }
         }
 
         public Style Style
