@@ -9,6 +9,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Navigation;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Phone.Controls;
@@ -55,6 +56,7 @@ namespace PhoneStandIn
         public int SoundsPlayed { get; internal set; }
         public List<string> Errors { get; } = new List<string>();
         public bool IsRunning { get; private set; }
+        public bool IsDormant { get; private set; }
 
         string DefaultPage
         {
@@ -90,23 +92,54 @@ namespace PhoneStandIn
             });
         }
 
-        /// <summary>The user leaves the app and the phone ends it: Deactivated, Closing, then the app's last work.</summary>
+        /// <summary>The user leaves the app and the phone ends it: the page is left, Deactivated, Closing, then the app's last work.</summary>
         public void Quit()
         {
             if (!IsRunning)
                 return;
             Do(() =>
             {
-                PhoneApplicationService.Current.RaiseDeactivated();
+                if (!IsDormant)
+                {
+                    Frame?.Leave(NavigationMode.New);
+                    PhoneApplicationService.Current.RaiseDeactivated();
+                }
                 PhoneApplicationService.Current.RaiseClosing();
             });
             Close();
+        }
+
+        /// <summary>The Start key: the page is left and the app deactivated; it stays in memory, dormant, until Resume.</summary>
+        public void Suspend()
+        {
+            if (!IsRunning || IsDormant)
+                return;
+            Do(() =>
+            {
+                Frame.Leave(NavigationMode.New);
+                PhoneApplicationService.Current.RaiseDeactivated();
+            });
+            IsDormant = true;
+        }
+
+        /// <summary>The user returns to the dormant app: it is activated with its instance kept, and its page is shown again.</summary>
+        public void Resume()
+        {
+            if (!IsDormant)
+                return;
+            IsDormant = false;
+            Do(() =>
+            {
+                PhoneApplicationService.Current.RaiseActivated(true);
+                Frame.Return();
+            });
         }
 
         void Close()
         {
             dispatcher.Stop();
             IsRunning = false;
+            IsDormant = false;
         }
 
         void Report(Exception e)
@@ -309,7 +342,11 @@ namespace PhoneStandIn
             });
             if (!handled)
             {
-                Do(() => PhoneApplicationService.Current.RaiseClosing());
+                Do(() =>
+                {
+                    Frame.Leave(NavigationMode.Back);
+                    PhoneApplicationService.Current.RaiseClosing();
+                });
                 Close();
             }
             return null;
@@ -420,7 +457,9 @@ namespace PhoneStandIn
         public string Show()
         {
             var text = new StringBuilder();
-            if (IsRunning)
+            if (IsDormant)
+                text.AppendLine("(the app is in the background)");
+            else if (IsRunning)
                 Do(() => Describe(text));
             else
                 text.AppendLine("(the app is closed)");

@@ -178,6 +178,19 @@ namespace Microsoft.Phone.Controls
             return page;
         }
 
+        /// <summary>The user leaves the app (to Start, or closing it): the page shown is navigated from, to outside the app.</summary>
+        internal void Leave(NavigationMode mode)
+        {
+            (Content as PhoneApplicationPage)?.NavigatedFrom(new NavigationEventArgs(null, new Uri("app://external/"), mode));
+        }
+
+        /// <summary>The user returns to the dormant app: the page left is navigated to again.</summary>
+        internal void Return()
+        {
+            var page = (PhoneApplicationPage)Content;
+            page.NavigatedTo(new NavigationEventArgs(page, page.Source, NavigationMode.Back));
+        }
+
         /// <summary>The back key: the page may cancel it; else the frame goes back, or the app closes at its first page.</summary>
         internal bool BackKey()
         {
