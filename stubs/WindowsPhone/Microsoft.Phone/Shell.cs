@@ -202,7 +202,6 @@ namespace Microsoft.Phone.Shell
             var tile = new ShellTile(navigationUri);
             tile.Update(initialData);
             Handset.Current.Tiles.Add(tile);
-            Handset.Current.ChangedTiles.Add(tile);
         }
 
         public static void Create(Uri navigationUri, ShellTileData initialData, bool supportsWideTile)
