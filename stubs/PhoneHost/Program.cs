@@ -5,9 +5,9 @@ using PhoneStandIn;
 namespace PhoneHost
 {
     /// <summary>
-    /// Commands, one a line: tap X, hold X, type X TEXT, select X N, back, answer N, agent, show,
-    /// quit. X is an element's name or the text of what is shown; N counts from 0. After each
-    /// command the screen is printed.
+    /// Commands, one a line: tap X, hold X, type X TEXT, select X N, back, answer N, start, resume,
+    /// agent, show, quit. X is an element's name or the text of what is shown; N counts from 0.
+    /// After each command the screen is printed.
     /// </summary>
     static class Program
     {
@@ -45,6 +45,12 @@ namespace PhoneHost
                         int button;
                         result = words.Length < 2 || !int.TryParse(words[1], out button) ? "answer N" : phone.Answer(button);
                         break;
+                    case "start":
+                        phone.Suspend();
+                        break;
+                    case "resume":
+                        phone.Resume();
+                        break;
                     case "agent":
                         result = phone.RunAgent();
                         break;
@@ -54,7 +60,7 @@ namespace PhoneHost
                         phone.Quit();
                         break;
                     default:
-                        result = "commands: tap X, hold X, type X TEXT, select X N, back, answer N, agent, show, quit";
+                        result = "commands: tap X, hold X, type X TEXT, select X N, back, answer N, start, resume, agent, show, quit";
                         break;
                 }
                 if (result != null)
