@@ -49,12 +49,16 @@ namespace Calculator {
 			defaultCalcSettingsBinding.Mode = BindingMode.TwoWay;
 			defaultCalcSettingsBinding.Source = settings;
 			defaultCalc.SetBinding(ListPicker.SelectedIndexProperty, defaultCalcSettingsBinding);
+
+			// Filling the picker raises SelectionChanged once, and setting a stored index other than
+			// 0 once more; the count is set past them, so the user's first change is the one saved.
+			selectionChangedCalls = 2;
 		}
 
 		private void DefaultCalc_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-			// The first two SelectionChanged calls come from filling and binding the picker, not
-			// from the user, so the tile is refreshed and the choice saved only from the third
-			// call on.
+			// The SelectionChanged calls made while the constructor fills and binds the picker come
+			// from code, not the user; the constructor counts them as two, so the tile is refreshed
+			// and the choice saved from the user's first change on.
 			if (selectionChangedCalls > 1) {
 				// First() throws if there are no active tiles, so the null check below never runs
 				// in that case.
