@@ -53,7 +53,7 @@ namespace CalculatorLibrary
 			d.Add("AccC", new UnitItem("AccC", UnitResources.AccC, " cm·s⁻²", " m·s⁻²", 0.01, 0, "Acc"));
 			d.Add("AccF", new UnitItem("AccF", UnitResources.AccF, " ft·s⁻²", " m·s⁻²", 0.3048, 0, "Acc"));
 			d.Add("AccG", new UnitItem("AccG", UnitResources.AccG, " gal", " m·s⁻²", 0.01, 0, "Acc"));
-			d.Add("AccI", new UnitItem("AccI", UnitResources.AccI, " in·s⁻²", " m·s⁻²", 0.00254, 0, "Acc"));
+			d.Add("AccI", new UnitItem("AccI", UnitResources.AccI, " in·s⁻²", " m·s⁻²", 0.0254, 0, "Acc"));
 			d.Add("AccKilo", new UnitItem("AccKilo", UnitResources.AccKilo, " km·s⁻²", " m·s⁻²", 1000.0, 0, "Acc"));
 			d.Add("AccKnot", new UnitItem("AccKnot", UnitResources.AccKnot, " kn·s⁻¹", " m·s⁻²", 0.5144444444444444, 0, "Acc"));
 			d.Add("AccMetre", new UnitItem("AccMetre", UnitResources.AccMetre, " m·s⁻²", " m·s⁻²", 1.0, 0, "Acc"));
@@ -183,7 +183,7 @@ namespace CalculatorLibrary
 			d.Add("MassDek", new UnitItem("MassDek", UnitResources.MassDek, " dag", " kg", 0.01, 0, "Mass"));
 			d.Add("MassEM", new UnitItem("MassEM", UnitResources.MassEM, " mₑ", " kg", 9.10938291E-31, 0, "Mass"));
 			d.Add("MassEV", new UnitItem("MassEV", UnitResources.MassEV, " eV", " kg", 1.7826E-36, 0, "Mass"));
-			d.Add("MassGrain", new UnitItem("MassGrain", UnitResources.MassGrain, " gr", " kg", 0.06479891, 0, "Mass"));
+			d.Add("MassGrain", new UnitItem("MassGrain", UnitResources.MassGrain, " gr", " kg", 0.00006479891, 0, "Mass"));
 			d.Add("MassGram", new UnitItem("MassGram", UnitResources.MassGram, " g", " kg", 0.001, 0, "Mass"));
 			d.Add("MassHe", new UnitItem("MassHe", UnitResources.MassHe, " hg", " kg", 0.1, 0, "Mass"));
 			d.Add("MassHWL", new UnitItem("MassHWL", UnitResources.MassHWL, " cwt", " kg", 50.80234544, 0, "Mass"));
