@@ -170,7 +170,7 @@ namespace CalculatorLibrary
             temp.Add("NumberLe", new ConstantItem("NumberLe", ConstantResources.NumberLe, "", "γ", 3.27582291872181115978768188245384386402642647179108518694456561075935160911979885530));
             temp.Add("NumberMe", new ConstantItem("NumberMe", ConstantResources.NumberMe, "", "M₁", 0.26149721284764277721));
             temp.Add("NumberMi", new ConstantItem("NumberMi", ConstantResources.NumberMi, "", "θ", 1.3063778838630806));
-            temp.Add("NumberMRB", new ConstantItem("NumberMRB", ConstantResources.NumberMRB, "", "M", 1.6066951524152917));
+            temp.Add("NumberMRB", new ConstantItem("NumberMRB", ConstantResources.NumberMRB, "", "M", 0.1878596424620671));
             temp.Add("NumberN", new ConstantItem("NumberN", ConstantResources.NumberN, "", "N", 1.70521114010536776428855145343450816151749536421989736123376399290771827649417200088969));
             temp.Add("NumberPl", new ConstantItem("NumberPl", ConstantResources.NumberPl, "", "ρ", 1.32471795724474602596090885447809734073440405690173336453401505030282785498050313141820));
             temp.Add("NumberPo", new ConstantItem("NumberPo", ConstantResources.NumberPo, "", "P", 1.4670780794));
