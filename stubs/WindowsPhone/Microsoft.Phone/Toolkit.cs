@@ -71,6 +71,16 @@ namespace Microsoft.Phone.Controls
         {
             var gone = SelectedItems.Cast<object>().Where(i => !ShownItems.Contains(i)).ToList();
             gone.ForEach(SelectedItems.Remove);
+            if (gone.Count > 0)
+                OnSelectionChanged(gone, new List<object>());
+        }
+
+        /// <summary>As the toolkit does: selection ends when the last checked item goes, then SelectionChanged.</summary>
+        void OnSelectionChanged(IList removed, IList added)
+        {
+            if (SelectedItems.Count == 0)
+                IsSelectionEnabled = false;
+            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(removed, added));
         }
 
         /// <summary>Checks or unchecks an item, enabling selection first as the phone does.</summary>
@@ -83,8 +93,7 @@ namespace Microsoft.Phone.Controls
             else
                 SelectedItems.Add(item);
             var changed = new List<object> { item };
-            SelectionChanged?.Invoke(this, selected ? new SelectionChangedEventArgs(changed, new List<object>())
-                                                    : new SelectionChangedEventArgs(new List<object>(), changed));
+            OnSelectionChanged(selected ? changed : new List<object>(), selected ? new List<object>() : changed);
         }
     }
 
