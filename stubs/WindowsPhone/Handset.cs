@@ -459,6 +459,8 @@ namespace PhoneStandIn
             var text = new StringBuilder();
             if (IsDormant)
                 text.AppendLine("(the app is in the background)");
+            else if (IsRunning && dispatcher.Waiting)
+                Describe(text); // the UI thread is held by a box until it is answered
             else if (IsRunning)
                 Do(() => Describe(text));
             else
