@@ -2533,7 +2533,6 @@ namespace Calculator
 							displayString = displayStringPart + ePart;
 						}
 					}
-					displayString = Methods.SetDigitGrouping(displayString, digGroup, CultureInfo.CurrentCulture);
 					state.DisplayString = displayString;
 					SetDisplay();
 					break;
