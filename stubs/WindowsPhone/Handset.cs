@@ -460,7 +460,7 @@ namespace PhoneStandIn
             if (IsDormant)
                 text.AppendLine("(the app is in the background)");
             else if (IsRunning && dispatcher.Waiting)
-                Describe(text);
+                Describe(text); // the UI thread is held by a box until it is answered
             else if (IsRunning)
                 Do(() => Describe(text));
             else
