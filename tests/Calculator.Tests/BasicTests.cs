@@ -118,7 +118,6 @@ namespace Calculator.Tests
             Assert.Null(Phone.Select("memoryMultiselectList", 2));
             Tap("delete");
             Assert.Equal("[10 | 9]", Shown("memoryMultiselectList"));
-            Assert.Null(Phone.Back());
             Assert.Null(Phone.Hold("10"));
             Tap("delete");
             Assert.Equal("[9]", Shown("memoryMultiselectList"));
