@@ -327,7 +327,7 @@ namespace PhoneStandIn
             return result;
         }
 
-        /// <summary>The back key: it answers an open box with none, closes a menu, else goes to the page; at the first page the app closes.</summary>
+        /// <summary>The back key: it answers an open box with none, closes a menu or the keyboard (the text box loses the focus), else goes to the page; at the first page the app closes.</summary>
         public string Back()
         {
             if (OpenBox != null)
@@ -335,8 +335,14 @@ namespace PhoneStandIn
             bool handled = true;
             Do(() =>
             {
+                var keyboard = Control.Focused as TextBox;
                 if (OpenMenu != null)
                     OpenMenu.IsOpen = false;
+                else if (keyboard != null)
+                {
+                    Control.Focused = null;
+                    keyboard.RaiseLostFocus();
+                }
                 else
                     handled = Frame.BackKey();
             });

@@ -282,10 +282,12 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void TheBackKeyClosesAnOpenSearchAndPadBeforeLeaving()
+        public void TheBackKeyClosesTheKeyboardThenAnOpenSearchAndPadBeforeLeaving()
         {
             Assert.Null(Phone.Select("calcPivot", 1));
             Tap("scientific", "const", "search");
+            Assert.Equal("", Shown("searchTextBox"));
+            Phone.Back();
             Assert.Equal("", Shown("searchTextBox"));
             Phone.Back();
             Assert.Null(Shown("searchTextBox"));
