@@ -199,7 +199,7 @@ namespace Calculator
 				{
 					// Each typed character is looked up in the ASCII table and its byte is
 					// appended as hex. Characters not found are skipped.
-					for (int i = 0; i < ASCII.List.Count - 1; i++)
+					for (int i = 0; i < ASCII.List.Count; i++)
 					{
 						if (ASCII.List[i].Character == charText.ToString())
 						{

@@ -228,7 +228,7 @@ namespace Calculator
                     // appended as hex digits. Characters that are not found add nothing.
                     foreach (char c in s)
                     {
-                        for (int i = 0; i < CalculatorLibrary.ASCII.List.Count - 1; i++)
+                        for (int i = 0; i < CalculatorLibrary.ASCII.List.Count; i++)
                         {
                             if (CalculatorLibrary.ASCII.List[i].Character == c.ToString())
                             {
