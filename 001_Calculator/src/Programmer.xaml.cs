@@ -1436,7 +1436,7 @@ namespace Calculator
 								{
 									if (numberString.StartsWith("0"))
 									{
-										int i = numberString.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9' });
+										int i = numberString.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9', 'a', 'b', 'c', 'd', 'e', 'f' });
 										if (i == -1)
 										{
 											numberString = "";

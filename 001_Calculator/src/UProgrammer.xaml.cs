@@ -1677,7 +1677,7 @@ namespace Calculator
                     {
                         if (s.StartsWith("0"))
                         {
-                            int i = s.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9' });
+                            int i = s.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9', 'a', 'b', 'c', 'd', 'e', 'f' });
 
                             if (i == -1)
                             {
