@@ -368,12 +368,13 @@ namespace MathLibrary
                 case "RoR":
                     binArgument = Convert.ToString(argument, 2);
                     binLength = binArgument.Length;
-                    // Pads to wordLength. A negative argument already has 64 digits, so a shorter
-                    // word is not cut down to size.
+                    // Pads to wordLength. A negative argument already has 64 digits, so it is cut
+                    // down to the word's low bits, which alone take part in the rotation.
                     for (int i = 0; i < wordLength - binLength; i++)
                     {
                         binArgument = "0" + binArgument;
                     }
+                    binArgument = binArgument.Substring(binArgument.Length - wordLength);
                     if (function == "RoL")
                     {
                         // Moves the top bit to the bottom: in a 4-bit word 1000 becomes 0001.
