@@ -199,7 +199,7 @@ namespace Calculator
 				{
 					// Each typed character is looked up in the ASCII table and its byte is
 					// appended as hex. Characters not found are skipped.
-					for (int i = 0; i < ASCII.List.Count - 1; i++)
+					for (int i = 0; i < ASCII.List.Count; i++)
 					{
 						if (ASCII.List[i].Character == charText.ToString())
 						{
@@ -1436,7 +1436,7 @@ namespace Calculator
 								{
 									if (numberString.StartsWith("0"))
 									{
-										int i = numberString.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9' });
+										int i = numberString.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9', 'a', 'b', 'c', 'd', 'e', 'f' });
 										if (i == -1)
 										{
 											numberString = "";

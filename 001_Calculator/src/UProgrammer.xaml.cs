@@ -228,7 +228,7 @@ namespace Calculator
                     // appended as hex digits. Characters that are not found add nothing.
                     foreach (char c in s)
                     {
-                        for (int i = 0; i < CalculatorLibrary.ASCII.List.Count - 1; i++)
+                        for (int i = 0; i < CalculatorLibrary.ASCII.List.Count; i++)
                         {
                             if (CalculatorLibrary.ASCII.List[i].Character == c.ToString())
                             {
@@ -1677,7 +1677,7 @@ namespace Calculator
                     {
                         if (s.StartsWith("0"))
                         {
-                            int i = s.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9' });
+                            int i = s.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9', 'a', 'b', 'c', 'd', 'e', 'f' });
 
                             if (i == -1)
                             {
