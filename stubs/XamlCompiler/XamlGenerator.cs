@@ -19,15 +19,6 @@ namespace XamlCompiler
         const string Presentation = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
         const string Xaml = "http://schemas.microsoft.com/winfx/2006/xaml";
 
-        // The namespaces that the default xmlns maps to, searched in this order (the runtime's
-        // loader searches the same list).
-        static readonly string[] PresentationNamespaces =
-        {
-            "System.Windows.Controls", "System.Windows", "System.Windows.Shapes", "System.Windows.Media",
-            "System.Windows.Media.Animation", "System.Windows.Media.Imaging", "System.Windows.Controls.Primitives",
-            "System.Windows.Documents", "System.Windows.Input"
-        };
-
         public void Initialize(IncrementalGeneratorInitializationContext context)
         {
             var pages = context.AdditionalTextsProvider
@@ -104,7 +95,7 @@ namespace XamlCompiler
             string ns = name.NamespaceName;
             if (ns == Presentation)
             {
-                foreach (string candidate in PresentationNamespaces)
+                foreach (string candidate in PresentationNamespaces.All)
                     if (compilation.GetTypeByMetadataName(candidate + "." + name.LocalName) != null)
                         return candidate + "." + name.LocalName;
                 return "System.Windows.Controls." + name.LocalName;

@@ -39,21 +39,12 @@ namespace System.Windows.Controls
         public object Content
         {
             get { return Get<object>(); }
-            set
-            {
-                Release(Content);
-                Set(value);
-                Adopt(this, value);
-            }
+            set { SetChild(value); }
         }
 
         internal override IEnumerable<FrameworkElement> OwnChildren
         {
-            get
-            {
-                var child = Content as FrameworkElement;
-                return child == null ? Enumerable.Empty<FrameworkElement>() : new[] { child };
-            }
+            get { return Single(Content); }
         }
     }
 
@@ -63,21 +54,12 @@ namespace System.Windows.Controls
         public UIElement Content
         {
             get { return Get<UIElement>(); }
-            set
-            {
-                Release(Content);
-                Set(value);
-                Adopt(this, value);
-            }
+            set { SetChild(value); }
         }
 
         internal override IEnumerable<FrameworkElement> OwnChildren
         {
-            get
-            {
-                var child = Content as FrameworkElement;
-                return child == null ? Enumerable.Empty<FrameworkElement>() : new[] { child };
-            }
+            get { return Single(Content); }
         }
     }
 
@@ -297,23 +279,14 @@ namespace System.Windows.Controls
         public UIElement Child
         {
             get { return Get<UIElement>(); }
-            set
-            {
-                Release(Child);
-                Set(value);
-                Adopt(this, value);
-            }
+            set { SetChild(value); }
         }
 
         public Brush Background { get { return Get<Brush>(); } set { Set(value); } }
 
         internal override IEnumerable<FrameworkElement> OwnChildren
         {
-            get
-            {
-                var child = Child as FrameworkElement;
-                return child == null ? Enumerable.Empty<FrameworkElement>() : new[] { child };
-            }
+            get { return Single(Child); }
         }
     }
 

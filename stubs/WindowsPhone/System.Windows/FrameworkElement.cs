@@ -167,6 +167,20 @@ namespace System.Windows
                         binding.Refresh();
         }
 
+        /// <summary>Replaces the one child held under a property's name: the old child leaves, the new one is adopted.</summary>
+        internal void SetChild(object child, [System.Runtime.CompilerServices.CallerMemberName] string name = null)
+        {
+            Release(Get<object>(null, name));
+            Set(child, name);
+            Adopt(this, child);
+        }
+
+        internal static IEnumerable<FrameworkElement> Single(object child)
+        {
+            var element = child as FrameworkElement;
+            return element == null ? Enumerable.Empty<FrameworkElement>() : new[] { element };
+        }
+
         /// <summary>Makes this element a child of parent (or of nothing), raising Loaded/Unloaded as the shown tree changes.</summary>
         internal static void Adopt(FrameworkElement parent, object child)
         {
