@@ -420,7 +420,9 @@ namespace PhoneStandIn
         public string Show()
         {
             var text = new StringBuilder();
-            if (IsRunning)
+            if (IsRunning && dispatcher.Waiting)
+                Describe(text);
+            else if (IsRunning)
                 Do(() => Describe(text));
             else
                 text.AppendLine("(the app is closed)");
