@@ -303,7 +303,7 @@ namespace Calculator
             }
 
             // get latest prices for popular currencies
-            web.DownloadStringAsync(new Uri("http://openexchangerates.org/api/latest.json?app_id=YOUR_OPENEXCHANGERATES_APP_ID"));
+            web.DownloadStringAsync(RatesService.LatestRates);
         }
         #endregion
 

@@ -79,7 +79,7 @@ namespace ScheduledTaskAgent1
                     // The agent must call NotifyComplete on every path. Here the completed handler
                     // does it, so this branch returns without calling it.
                     web.DownloadStringCompleted += new DownloadStringCompletedEventHandler(web_DownloadStringCompleted);
-                    web.DownloadStringAsync(new Uri("http://openexchangerates.org/api/latest.json?app_id=YOUR_APP_ID"),null);
+                    web.DownloadStringAsync(RatesService.LatestRates,null);
                 }
                 else
                 {
