@@ -2727,6 +2727,7 @@ namespace Calculator
                     return;
                 }
             }
+            holdingCurrency.IsAddEnabled = true;
         }
 
         // close menu
