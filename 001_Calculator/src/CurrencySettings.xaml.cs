@@ -15,8 +15,8 @@ namespace Calculator
         // Constructor
         public CurrencySettings()
         {
-            // The slider and checkbox carry no logic here; their values are handled by whatever
-            // hosts this control.
+            // The slider and check boxes carry no logic here; the XAML binds them two-way to
+            // Currency_Settings.
             InitializeComponent();
 
         }
