@@ -54,6 +54,9 @@ namespace RatesServer
 
         public string Address { get; }
 
+        /// <summary>How many requests for the rates it has answered with them.</summary>
+        public int RatesSent { get; private set; }
+
         void Serve()
         {
             while (listener.IsListening)
@@ -93,6 +96,7 @@ namespace RatesServer
                     ["rates"] = JsonNode.Parse(File.ReadAllText(ratesFile), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }),
                 };
                 body = reply.ToJsonString();
+                RatesSent++;
             }
             byte[] bytes = Encoding.UTF8.GetBytes(body);
             response.ContentType = "application/json; charset=utf-8";
