@@ -157,6 +157,7 @@ namespace Calculator.Tests
             Restart();
             OpenCurrency();
             Assert.Equal("$125.00", Shown("convertToDisplay"));
+            Assert.Matches("^updated [0-9]+ seconds? ago$", SystemTray.ProgressIndicator.Text);
 
             StopRatesServer();
             Tap("update");
@@ -166,15 +167,11 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void E6_TheTrayTellsHowOldTheRatesAre()
+        public void E6_TheTrayTellsHowOldTheBuiltInRatesAre()
         {
             int days = (DateTime.Now - new DateTime(2013, 1, 4, 12, 0, 0)).Days;
             Assert.Equal("updated " + days + " days ago", SystemTray.ProgressIndicator.Text);
-
-            StartRatesServer();
-            Tap("update");
-            Assert.Matches("^updated [0-9]+ seconds? ago$", SystemTray.ProgressIndicator.Text);
-            Assert.DoesNotContain("tray:", Phone.Show());
+            Assert.Contains("app bar: pin | settings | recent | update |", Phone.Show());
         }
 
         [Fact]
