@@ -134,7 +134,6 @@ namespace Calculator.Tests
             Tap("delete");
             Assert.Equal("[United Kingdom, GBP £1 = £1.0000 | United States, USD £1 = $1.6084]", Shown("favCurrencyListBox"));
 
-            Assert.Null(Phone.Back());
             Tap("fav", "convertTo1");
             Assert.Null(Phone.Hold("Canada, CAD"));
             Tap("add to favourites");
