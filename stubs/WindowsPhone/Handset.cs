@@ -9,7 +9,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Navigation;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Phone.Controls;
@@ -101,7 +100,7 @@ namespace PhoneStandIn
             {
                 if (!IsDormant)
                 {
-                    Frame?.Leave(NavigationMode.New);
+                    Frame?.Leave();
                     PhoneApplicationService.Current.RaiseDeactivated();
                 }
                 PhoneApplicationService.Current.RaiseClosing();
@@ -116,7 +115,7 @@ namespace PhoneStandIn
                 return;
             Do(() =>
             {
-                Frame.Leave(NavigationMode.New);
+                Frame.Leave();
                 PhoneApplicationService.Current.RaiseDeactivated();
             });
             IsDormant = true;
@@ -237,7 +236,7 @@ namespace PhoneStandIn
             }
             if (element is ButtonBase)
                 ((ButtonBase)element).OnClick();
-            var tap = new GestureEventArgs { OriginalSource = element };
+            var tap = new GestureEventArgs();
             foreach (var e in Ancestors(element))
             {
                 e.RaiseTap(tap);
@@ -265,7 +264,7 @@ namespace PhoneStandIn
                     result = "nothing to hold called " + target;
                     return;
                 }
-                var hold = new GestureEventArgs { OriginalSource = element };
+                var hold = new GestureEventArgs();
                 foreach (var e in Ancestors(element))
                 {
                     e.RaiseHold(hold);
@@ -350,7 +349,7 @@ namespace PhoneStandIn
             {
                 Do(() =>
                 {
-                    Frame.Leave(NavigationMode.Back);
+                    Frame.Leave();
                     PhoneApplicationService.Current.RaiseClosing();
                 });
                 Close();

@@ -14,34 +14,14 @@ using PhoneStandIn;
 
 namespace System.Windows.Navigation
 {
-    public enum NavigationMode { New, Back }
-
     public class NavigationEventArgs : EventArgs
     {
-        internal NavigationEventArgs(object content, Uri uri, NavigationMode mode)
-        {
-            Content = content;
-            Uri = uri;
-            NavigationMode = mode;
-        }
-
-        public object Content { get; private set; }
-        public Uri Uri { get; private set; }
-        public NavigationMode NavigationMode { get; private set; }
     }
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        internal NavigationFailedEventArgs(Uri uri, Exception exception)
-        {
-            Uri = uri;
-            Exception = exception;
-        }
-
-        public Uri Uri { get; private set; }
-        public Exception Exception { get; private set; }
         public bool Handled { get; set; }
     }
 
@@ -119,9 +99,9 @@ namespace Microsoft.Phone.Controls
                 {
                     page = CreatePage(source);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    var failed = new NavigationFailedEventArgs(source, e);
+                    var failed = new NavigationFailedEventArgs();
                     NavigationFailed?.Invoke(this, failed);
                     if (!failed.Handled)
                         throw;
@@ -130,10 +110,10 @@ namespace Microsoft.Phone.Controls
                 var old = Content as PhoneApplicationPage;
                 if (old != null)
                 {
-                    old.NavigatedFrom(new NavigationEventArgs(page, source, NavigationMode.New));
+                    old.NavigatedFrom(new NavigationEventArgs());
                     backStack.Push(old);
                 }
-                Show(page, source, NavigationMode.New);
+                Show(page);
             });
             return true;
         }
@@ -144,15 +124,15 @@ namespace Microsoft.Phone.Controls
             {
                 var old = (PhoneApplicationPage)Content;
                 var page = backStack.Pop();
-                old.NavigatedFrom(new NavigationEventArgs(page, page.Source, NavigationMode.Back));
-                Show(page, page.Source, NavigationMode.Back);
+                old.NavigatedFrom(new NavigationEventArgs());
+                Show(page);
             });
         }
 
-        void Show(PhoneApplicationPage page, Uri source, NavigationMode mode)
+        void Show(PhoneApplicationPage page)
         {
             Content = page;
-            var e = new NavigationEventArgs(page, source, mode);
+            var e = new NavigationEventArgs();
             page.NavigatedTo(e);
             Navigated?.Invoke(this, e);
         }
@@ -172,23 +152,22 @@ namespace Microsoft.Phone.Controls
                     string[] parts = pair.Split(new[] { '=' }, 2);
                     query[Uri.UnescapeDataString(parts[0])] = parts.Length > 1 ? Uri.UnescapeDataString(parts[1]) : "";
                 }
-            page.Source = source;
             page.NavigationContext = new NavigationContext(query);
             page.NavigationService = Service;
             return page;
         }
 
         /// <summary>The user leaves the app (to Start, or closing it): the page shown is navigated from, to outside the app.</summary>
-        internal void Leave(NavigationMode mode)
+        internal void Leave()
         {
-            (Content as PhoneApplicationPage)?.NavigatedFrom(new NavigationEventArgs(null, new Uri("app://external/"), mode));
+            (Content as PhoneApplicationPage)?.NavigatedFrom(new NavigationEventArgs());
         }
 
         /// <summary>The user returns to the dormant app: the page left is navigated to again.</summary>
         internal void Return()
         {
             var page = (PhoneApplicationPage)Content;
-            page.NavigatedTo(new NavigationEventArgs(page, page.Source, NavigationMode.Back));
+            page.NavigatedTo(new NavigationEventArgs());
         }
 
         /// <summary>The back key: the page may cancel it; else the frame goes back, or the app closes at its first page.</summary>
@@ -213,7 +192,6 @@ namespace Microsoft.Phone.Controls
             State = new Dictionary<string, object>();
         }
 
-        internal Uri Source;
         public IDictionary<string, object> State { get; private set; }
         public NavigationContext NavigationContext { get; internal set; }
         public NavigationService NavigationService { get; internal set; }

@@ -35,7 +35,7 @@ namespace Microsoft.Phone.Tasks
         }
     }
 
-    public enum MarketplaceContentType { Applications, Music }
+    public enum MarketplaceContentType { Applications }
 
     public class MarketplaceSearchTask : ShownTask
     {
@@ -124,11 +124,6 @@ namespace Microsoft.Phone.Scheduler
         internal bool Completed;
 
         protected void NotifyComplete()
-        {
-            Completed = true;
-        }
-
-        protected void Abort()
         {
             Completed = true;
         }

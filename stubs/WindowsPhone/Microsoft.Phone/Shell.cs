@@ -37,14 +37,7 @@ namespace Microsoft.Phone.Shell
         public ApplicationBarMode Mode { get; set; }
     }
 
-    public interface IApplicationBarMenuItem
-    {
-        string Text { get; set; }
-        bool IsEnabled { get; set; }
-        event EventHandler Click;
-    }
-
-    public class ApplicationBarMenuItem : IApplicationBarMenuItem
+    public class ApplicationBarMenuItem
     {
         public ApplicationBarMenuItem()
         {

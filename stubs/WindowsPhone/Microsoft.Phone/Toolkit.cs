@@ -24,10 +24,6 @@ namespace Microsoft.Phone.Controls
         }
     }
 
-    public class ListPickerItem : ContentControl
-    {
-    }
-
     /// <summary>A list whose items can be checked one by one once selection is enabled.</summary>
     public class MultiselectList : ItemsControl
     {
@@ -172,7 +168,6 @@ namespace Microsoft.Phone.Controls
             set { Set(value); }
         }
 
-        public event RoutedEventHandler Opened;
         public event RoutedEventHandler Closed;
 
         internal override void OnValueChanged(string name, object oldValue, object newValue)
@@ -182,13 +177,12 @@ namespace Microsoft.Phone.Controls
             if ((bool)newValue)
             {
                 Handset.Current.OpenMenu = this;
-                Opened?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
             }
             else
             {
                 if (Handset.Current.OpenMenu == this)
                     Handset.Current.OpenMenu = null;
-                Closed?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+                Closed?.Invoke(this, new RoutedEventArgs());
             }
         }
     }
@@ -244,11 +238,11 @@ namespace Microsoft.Phone.Controls
         }
     }
 
-    public enum SlideTransitionMode { SlideUpFadeIn, SlideUpFadeOut, SlideDownFadeIn, SlideDownFadeOut, SlideLeftFadeIn, SlideLeftFadeOut, SlideRightFadeIn, SlideRightFadeOut }
+    public enum SlideTransitionMode { SlideUpFadeIn, SlideUpFadeOut, SlideDownFadeIn, SlideDownFadeOut, SlideLeftFadeIn }
 
-    public enum SwivelTransitionMode { In, Out, BackwardIn, BackwardOut, ForwardIn, ForwardOut, FullScreenIn, FullScreenOut }
+    public enum SwivelTransitionMode { In, BackwardIn, BackwardOut, ForwardIn, ForwardOut, FullScreenOut }
 
-    public enum TurnstileTransitionMode { BackwardIn, BackwardOut, ForwardIn, ForwardOut }
+    public enum TurnstileTransitionMode { BackwardIn, BackwardOut, ForwardIn }
 
     public class SlideTransition : TransitionElement
     {

@@ -49,7 +49,7 @@ namespace Microsoft.Xna.Framework.Audio
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
-    public enum MessageBoxIcon { None, Alert, Error, Warning }
+    public enum MessageBoxIcon { None }
 
     /// <summary>A box shown by the phone; the user's answer reaches the callback on the UI thread.</summary>
     public static class Guide

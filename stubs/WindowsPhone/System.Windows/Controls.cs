@@ -73,15 +73,11 @@ namespace System.Windows.Controls
 
         internal virtual void OnClick()
         {
-            Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            Click?.Invoke(this, new RoutedEventArgs());
         }
     }
 
     public class Button : ButtonBase
-    {
-    }
-
-    public class HyperlinkButton : ButtonBase
     {
     }
 
@@ -103,10 +99,10 @@ namespace System.Windows.Controls
             if ((bool?)newValue == true)
             {
                 OnChecked();
-                Checked?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+                Checked?.Invoke(this, new RoutedEventArgs());
             }
             else
-                Unchecked?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+                Unchecked?.Invoke(this, new RoutedEventArgs());
         }
 
         internal virtual void OnChecked()
@@ -176,7 +172,7 @@ namespace System.Windows.Controls
         internal override void OnValueChanged(string name, object oldValue, object newValue)
         {
             if (name == "Text")
-                TextChanged?.Invoke(this, new TextChangedEventArgs { OriginalSource = this });
+                TextChanged?.Invoke(this, new TextChangedEventArgs());
         }
     }
 
@@ -190,11 +186,6 @@ namespace System.Windows.Controls
     public class ProgressBar : Control
     {
         public bool IsIndeterminate { get { return Get(false); } set { Set(value); } }
-    }
-
-    public class Image : FrameworkElement
-    {
-        public ImageSource Source { get { return Get<ImageSource>(); } set { Set(value); } }
     }
 
     /// <summary>A list that adopts what is put in it and releases what is taken out.</summary>
@@ -290,20 +281,17 @@ namespace System.Windows.Controls
         }
     }
 
+    /// <summary>Nothing is laid out, so there is nothing to scroll.</summary>
     public class ScrollViewer : ContentControl
     {
-        public double VerticalOffset { get; private set; }
-        public double HorizontalOffset { get; private set; }
         public double ScrollableHeight { get { return 0; } }
 
         public void ScrollToVerticalOffset(double offset)
         {
-            VerticalOffset = offset;
         }
 
         public void ScrollToHorizontalOffset(double offset)
         {
-            HorizontalOffset = offset;
         }
     }
 

@@ -9,7 +9,7 @@ using System.Windows.Media;
 
 namespace System.Windows.Data
 {
-    public enum BindingMode { OneWay, OneTime, TwoWay }
+    public enum BindingMode { OneWay, TwoWay }
 
     public interface IValueConverter
     {

@@ -20,11 +20,6 @@ namespace System.Windows
             get { return Deployment.Current.Dispatcher; }
         }
 
-        public bool CheckAccess()
-        {
-            return Dispatcher.CheckAccess();
-        }
-
         protected T Get<T>(T defaultValue = default(T), [CallerMemberName] string name = null)
         {
             object value;

@@ -10,7 +10,6 @@ namespace System.Windows
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; internal set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
@@ -43,17 +42,17 @@ namespace System.Windows
 
         internal void RaiseKeyUp(Key key)
         {
-            KeyUp?.Invoke(this, new KeyEventArgs { Key = key, OriginalSource = this });
+            KeyUp?.Invoke(this, new KeyEventArgs { Key = key });
         }
 
         internal void RaiseGotFocus()
         {
-            GotFocus?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            GotFocus?.Invoke(this, new RoutedEventArgs());
         }
 
         internal void RaiseLostFocus()
         {
-            LostFocus?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            LostFocus?.Invoke(this, new RoutedEventArgs());
         }
     }
 
@@ -223,13 +222,13 @@ namespace System.Windows
             {
                 foreach (var element in left)
                     if (!element.IsInTree)
-                        element.Unloaded?.Invoke(element, new RoutedEventArgs { OriginalSource = element });
+                        element.Unloaded?.Invoke(element, new RoutedEventArgs());
             });
         }
 
         internal virtual void OnLoaded()
         {
-            Loaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            Loaded?.Invoke(this, new RoutedEventArgs());
         }
 
         /// <summary>This element and everything below it, parents first.</summary>
