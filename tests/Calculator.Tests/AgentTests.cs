@@ -13,7 +13,7 @@ namespace Calculator.Tests
             Phone.Quit();
             LicenseInformation.SetPaidForTest(true);
             Phone.Launch();
-            OpenCurrency();
+            OpenFromHub("currency");
             Tap("pin");
         }
 
@@ -33,7 +33,7 @@ namespace Calculator.Tests
             Assert.Matches(@"tile: / \[\] back: .* \| GBP→CAD / £1 = / \$1.5625\n", screen);
 
             Phone.Launch();
-            OpenCurrency();
+            OpenFromHub("currency");
             Assert.Equal("$1.56", Shown("convertToDisplay"));
         }
 

@@ -48,12 +48,6 @@ namespace Calculator.Tests
             Server.Dispose();
         }
 
-        protected void OpenCurrency()
-        {
-            Assert.Null(Phone.Select("calcPivot", 1));
-            Tap("currency");
-        }
-
         public override void Dispose()
         {
             try
@@ -74,7 +68,7 @@ namespace Calculator.Tests
     {
         public CurrencyTests()
         {
-            OpenCurrency();
+            OpenFromHub("currency");
         }
 
         [Fact]
@@ -139,7 +133,7 @@ namespace Calculator.Tests
             Tap("add to favourites");
             Assert.Contains("toast: added to favourites: Canada, CAD", Phone.Show());
             Restart();
-            OpenCurrency();
+            OpenFromHub("currency");
             Tap("fav");
             Assert.StartsWith("[Canada, CAD £1 = $1.5912 | United Kingdom", Shown("favCurrencyListBox"));
         }
@@ -154,7 +148,7 @@ namespace Calculator.Tests
             Tap("update");
             Assert.Equal("$125.00", Shown("convertToDisplay"));
             Restart();
-            OpenCurrency();
+            OpenFromHub("currency");
             Assert.Equal("$125.00", Shown("convertToDisplay"));
             Assert.Matches("^updated [0-9]+ seconds? ago$", SystemTray.ProgressIndicator.Text);
 
@@ -182,7 +176,7 @@ namespace Calculator.Tests
             Assert.Contains("toast: live tile 1 updated: GBP→USD", screen);
 
             Restart();
-            OpenCurrency();
+            OpenFromHub("currency");
             Tap("edit live tile");
             Assert.Contains("menu: live tile 1: GBP→USD", Phone.Show());
         }
@@ -208,7 +202,7 @@ namespace Calculator.Tests
             Assert.Equal("£7.96", Shown("display"));
 
             Restart();
-            OpenCurrency();
+            OpenFromHub("currency");
             Assert.Equal("£7.96", Shown("display"));
             Assert.Equal("$12.66", Shown("convertToDisplay"));
         }
@@ -250,7 +244,7 @@ namespace Calculator.Tests
 
             StartRatesServer();
             Restart();
-            OpenCurrency();
+            OpenFromHub("currency");
             Assert.Equal("$4696.875", Shown("convertToDisplay"));
         }
 

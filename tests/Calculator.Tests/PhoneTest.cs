@@ -39,6 +39,13 @@ namespace Calculator.Tests
             Launch();
         }
 
+        /// <summary>Opens a calculator from its tile on the hub.</summary>
+        protected void OpenFromHub(string tile)
+        {
+            Assert.Null(Phone.Select("calcPivot", 1));
+            Tap(tile);
+        }
+
         /// <summary>Taps each target in turn.</summary>
         protected void Tap(params string[] targets)
         {

@@ -11,16 +11,10 @@ namespace Calculator.Tests
     public class ProgrammerTests : PhoneTest
     {
         /// <summary>The hub's programmer tile: Programmer while Signed is set, else UProgrammer.</summary>
-        void OpenProgrammer()
-        {
-            Assert.Null(Phone.Select("calcPivot", 1));
-            Tap("programmer");
-        }
-
         /// <summary>Opens the programmer tile, first unchecking signed in its settings tab for the unsigned one.</summary>
         void Open(bool signed)
         {
-            OpenProgrammer();
+            OpenFromHub("programmer");
             if (!signed)
             {
                 Tap("settings", "signedCheckBox");
@@ -91,7 +85,7 @@ namespace Calculator.Tests
             Assert.Equal("4", Shown("display"));
 
             Restart();
-            OpenProgrammer();
+            OpenFromHub("programmer");
             Tap("mem");
             Assert.Equal("[5 | 3 | 10]", Shown("memoryMultiselectList"));
         }
@@ -126,7 +120,7 @@ namespace Calculator.Tests
             Assert.Equal("RoL", Shown("f13"));
 
             Restart();
-            OpenProgrammer();
+            OpenFromHub("programmer");
             Assert.Equal("Not", Shown("f00"));
             Tap("settings", "reset function keys");
             Assert.Null(Phone.Answer(0));
@@ -150,7 +144,7 @@ namespace Calculator.Tests
             Assert.Equal("a", Shown("hexDisplay"));
 
             Restart();
-            OpenProgrammer();
+            OpenFromHub("programmer");
             Assert.Equal("a", Shown("hexDisplay"));
             Tap("=");
             Assert.Equal("133", Shown("display"));
@@ -159,7 +153,7 @@ namespace Calculator.Tests
         [Fact]
         public void WordSizeWrapsAndUncheckingSignedOpensTheUnsignedCalculator()
         {
-            OpenProgrammer();
+            OpenFromHub("programmer");
             Tap("settings");
             Assert.Null(Phone.Select("wordSize", 3));
             Assert.Equal("-128 → 127", Shown("rangeTextBlock"));

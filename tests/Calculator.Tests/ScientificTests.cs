@@ -11,13 +11,7 @@ namespace Calculator.Tests
     {
         public ScientificTests()
         {
-            Open();
-        }
-
-        void Open()
-        {
-            Assert.Null(Phone.Select("calcPivot", 1));
-            Tap("scientific");
+            OpenFromHub("scientific");
         }
 
         /// <summary>Opens the function pad with the shift key and taps one of its keys.</summary>
@@ -185,7 +179,7 @@ namespace Calculator.Tests
             Assert.Equal("sin", Shown("f11"));
 
             Restart();
-            Open();
+            OpenFromHub("scientific");
             Assert.Equal("cos", Shown("f10"));
 
             Tap("settings", "reset function keys");
@@ -211,7 +205,7 @@ namespace Calculator.Tests
             Tap("paste", "+", "1");
 
             Restart();
-            Open();
+            OpenFromHub("scientific");
             Assert.Equal(" 81 +", Shown("history"));
             Tap("=");
             Assert.Equal("82", Shown("display"));

@@ -9,13 +9,7 @@ namespace Calculator.Tests
     {
         public UnitConverterTests()
         {
-            OpenConverter();
-        }
-
-        void OpenConverter()
-        {
-            Assert.Null(Phone.Select("calcPivot", 1));
-            Tap("converter");
+            OpenFromHub("converter");
         }
 
         [Fact]
@@ -75,7 +69,7 @@ namespace Calculator.Tests
             Assert.Equal(" h × 2 =", Shown("history"));
 
             Restart();
-            OpenConverter();
+            OpenFromHub("converter");
             Tap("const", "favourites");
             Assert.Equal("[speed of light in vacuum c m·s⁻¹]", Shown("favouritesListBox"));
             Assert.Null(Phone.Hold("speed of light in vacuum"));
@@ -100,7 +94,7 @@ namespace Calculator.Tests
             Tap("paste", "convertFrom1", "view all", "metre", "convertTo1", "foot");
 
             Restart();
-            OpenConverter();
+            OpenFromHub("converter");
             Assert.Equal("33.8 m", Shown("display"));
             Assert.Equal("110.89238845144'", Shown("convertToDisplay"));
             Tap("mem");
