@@ -72,16 +72,6 @@ namespace System.Windows
             else
                 Set(value, name);
         }
-
-        public object GetValue(DependencyProperty dp)
-        {
-            return GetValue(dp.Name);
-        }
-
-        public void SetValue(DependencyProperty dp, object value)
-        {
-            SetValue(dp.Name, value);
-        }
     }
 
     /// <summary>Names a property of an element, for SetBinding.</summary>
