@@ -99,6 +99,8 @@ namespace RatesServer
                 RatesSent++;
             }
             byte[] bytes = Encoding.UTF8.GetBytes(body);
+            // Each reply closes its connection, so no kept-alive connection outlives a stopped server.
+            response.KeepAlive = false;
             response.ContentType = "application/json; charset=utf-8";
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);
