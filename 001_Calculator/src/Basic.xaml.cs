@@ -1145,8 +1145,8 @@ namespace Calculator
 
 
                 // The digit is accepted only if the string still parses. If it does not, for
-                // example because the exponent overflows, the last character is dropped again.
-                try { state.Number = Double.Parse(state.DisplayString, CultureInfo.InvariantCulture); }
+                // example because the number overflows, the last character is dropped again.
+                try { state.Number = Methods.StringToNumber(state.DisplayString); }
                 catch { state.DisplayString = state.DisplayString.Remove(state.DisplayString.Length - 1); }
 
                 SetDisplay();

@@ -1619,7 +1619,7 @@ namespace Calculator
                 // and Number keeps its previous value.
                 try
                 {
-                    state.Number = double.Parse(state.DisplayString, CultureInfo.InvariantCulture);
+                    state.Number = Methods.StringToNumber(state.DisplayString);
                 }
                 catch
                 {

@@ -1704,7 +1704,7 @@ namespace Calculator
 				// An exponent that has just been started, such as "1.5E+", cannot be parsed yet. A
 				// "0" is appended, so it reads as "1.5E+0" = 1.5 and the display keeps its text.
 				string displayStr = state.DisplayString + (state.DisplayString.EndsWith("E+") || state.DisplayString.EndsWith("E-") ? "0" : "");
-				state.Number = double.Parse(displayStr, CultureInfo.InvariantCulture);
+				state.Number = Methods.StringToNumber(displayStr);
             }
 		}
 
@@ -2454,7 +2454,7 @@ namespace Calculator
 						{
 							try
 							{
-								state.Number = double.Parse(state.DisplayString, CultureInfo.InvariantCulture);
+								state.Number = Methods.StringToNumber(state.DisplayString);
 							}
 							catch
 							{

@@ -1613,7 +1613,7 @@ namespace Calculator
                 // the last character is dropped. Number keeps its previous value.
                 try
                 {
-                    state.Number = double.Parse(state.DisplayString, CultureInfo.InvariantCulture);
+                    state.Number = Methods.StringToNumber(state.DisplayString);
                 }
                 catch
                 {
@@ -1984,7 +1984,7 @@ namespace Calculator
                             {
                                 try
                                 {
-                                    state.Number = double.Parse(state.DisplayString, CultureInfo.InvariantCulture);
+                                    state.Number = Methods.StringToNumber(state.DisplayString);
                                 }
                                 catch
                                 {

@@ -417,13 +417,15 @@ namespace CalculatorLibrary
                     case "Fixed point":
                         // Values of 1E+15 or more, or below 1E-4, fall back to exponent form, so
                         // fixed output stays short. Zero is below 1E-4, so 0 is printed in E form.
+                        // Fixed digits go through decimal, which keeps the 15 significant digits
+                        // that the phone printed, not every binary digit of the double.
                         if (Math.Abs(num) >= 1E+15 || Math.Abs(num) < 1E-4)
                         {
                             numString = num.ToString("E" + decPlaces.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                         }
                         else
                         {
-                            numString = num.ToString("F" + decPlaces.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+                            numString = ((decimal)num).ToString("F" + decPlaces.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "Scientific":
@@ -455,7 +457,7 @@ namespace CalculatorLibrary
                         // Dividing by the parsed power of ten, for example "1E+3", leaves a
                         // mantissa between 1 and 1000 in magnitude.
                         double newNum = num / Double.Parse("1" + expString, CultureInfo.InvariantCulture);
-                        numString = newNum.ToString("F" + decPlaces.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture) + expString;
+                        numString = ((decimal)newNum).ToString("F" + decPlaces.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture) + expString;
                         break;
                     default:
                         numString = num.ToString("G14", CultureInfo.InvariantCulture);
@@ -496,6 +498,17 @@ namespace CalculatorLibrary
             }
             else numString = num.ToString(CultureInfo.InvariantCulture);
             return numString;
+        }
+
+        /// <summary>
+        /// Reads invariant text as Double.Parse did on the phone: a number past the double range
+        /// throws an OverflowException instead of coming back as infinity.
+        /// </summary>
+        public static double StringToNumber(string numString)
+        {
+            double num = Double.Parse(numString, CultureInfo.InvariantCulture);
+            if (Double.IsInfinity(num)) throw new OverflowException();
+            return num;
         }
 
         /// <summary>

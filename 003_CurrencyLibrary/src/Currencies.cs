@@ -111,11 +111,10 @@ namespace CurrencyLibrary
             dict.Add("HUF", new CurrencyItem("HUF", "hu", "hu-HU", "-", "", " Ft", CurrencyResources.HUF));
             dict.Add("IDR", new CurrencyItem("IDR", "id", "id-ID", "-Rp ", "Rp ", "", CurrencyResources.IDR));
             dict.Add("ILS", new CurrencyItem("ILS", "il", "en-GB", "-₪", "₪", "", CurrencyResources.ILS));
-            // The rupee prefix is taken from the platform's own en-IN formatting: formatting 0
-            // with "C0" and keeping the first two characters, so that prefix stays whatever symbol
-            // the phone renders. This needs the en-IN culture to exist when the constructor runs,
-            // otherwise the constructor throws.
-            dict.Add("INR", new CurrencyItem("INR", "in", "en-IN", ((int)0).ToString("C0", new CultureInfo("en-IN")).Substring(0, 2) + "-", ((int)0).ToString("C0", new CultureInfo("en-IN")).Substring(0, 2), "", CurrencyResources.INR));
+            // The rupee prefix is the platform's own en-IN currency symbol, so that prefix stays
+            // whatever symbol the phone renders. This needs the en-IN culture to exist when the
+            // constructor runs, otherwise the constructor throws.
+            dict.Add("INR", new CurrencyItem("INR", "in", "en-IN", new CultureInfo("en-IN").NumberFormat.CurrencySymbol + "-", new CultureInfo("en-IN").NumberFormat.CurrencySymbol, "", CurrencyResources.INR));
             dict.Add("IQD", new CurrencyItem("IQD", "iq", "en-GB", "ID -", "ID ", "", CurrencyResources.IQD));
             dict.Add("IRR", new CurrencyItem("IRR", "ir", "en-GB", "-", "", " IR", CurrencyResources.IRR));
             dict.Add("ISK", new CurrencyItem("ISK", "is", "is-IS", "-", "", " kr.", CurrencyResources.ISK));

@@ -40,5 +40,12 @@ namespace Calculator.Tests
             Assert.Equal(new[] { "BTC", "XAF", "XCD", "XDR", "XOF", "XPF" }, groups.Last().Select(c => c.Code).OrderBy(c => c));
             Assert.Equal(Currencies.Dict.Count, groups.Sum(g => g.Count));
         }
+
+        [Fact]
+        public void TheRupeePrefixIsTheSymbolAloneWithTheNegativeSignAfterIt()
+        {
+            Assert.Equal("₹", Currencies.Dict["INR"].PreSign);
+            Assert.Equal("₹-", Currencies.Dict["INR"].NegativePreSign);
+        }
     }
 }

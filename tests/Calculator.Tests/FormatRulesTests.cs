@@ -21,6 +21,13 @@ namespace Calculator.Tests
         }
 
         [Fact]
+        public void FixedDigitsStopAtFifteenSignificantDigitsAsOnThePhone()
+        {
+            Assert.Equal("123.40000000000000", Methods.NumberToString(123.4, "Fixed point", 14, false));
+            Assert.Equal("123.40000000000000E+3", Methods.NumberToString(123400, "Engineering", 14, false));
+        }
+
+        [Fact]
         public void DigitGroupingLeavesSignFractionAndExponentAlone()
         {
             Assert.Equal("1,234,567.25", Methods.SetDigitGrouping("1234567.25", true, EnGb));

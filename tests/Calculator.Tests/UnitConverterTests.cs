@@ -25,6 +25,13 @@ namespace Calculator.Tests
         }
 
         [Fact]
+        public void ADigitThatTakesTheNumberPastTheDoubleRangeIsRefused()
+        {
+            Tap("1", "EXP", "3", "0", "8", "9");
+            Assert.Equal("1E+308 °C", Shown("display"));
+        }
+
+        [Fact]
         public void ArithmeticKeepsTheConversionInTheHistory()
         {
             Tap("2", "+", "3", "×", "4", "=");
