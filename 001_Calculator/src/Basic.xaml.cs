@@ -414,7 +414,7 @@ namespace Calculator
                 for (int i = 0; i < selected.Count; i++)
                 {
                     (selected[i] as DoubleMemory).Value += state.Number;
-                    (selected[i] as DoubleMemory).String = Methods.NumberToString((selected[i] as DoubleMemory).Value, displayMode, decPlaces, removeZeros);
+                    (selected[i] as DoubleMemory).String = Methods.SetDigitGrouping(Methods.NumberToString((selected[i] as DoubleMemory).Value, displayMode, decPlaces, removeZeros), digGroup, CultureInfo.CurrentCulture);
                 }
             }
 
@@ -440,7 +440,7 @@ namespace Calculator
                 for (int i = 0; i < selected.Count; i++)
                 {
                     (selected[i] as DoubleMemory).Value -= state.Number;
-                    (selected[i] as DoubleMemory).String = Methods.NumberToString((selected[i] as DoubleMemory).Value, displayMode, decPlaces, removeZeros);
+                    (selected[i] as DoubleMemory).String = Methods.SetDigitGrouping(Methods.NumberToString((selected[i] as DoubleMemory).Value, displayMode, decPlaces, removeZeros), digGroup, CultureInfo.CurrentCulture);
                 }
             }
 
@@ -1409,6 +1409,18 @@ namespace Calculator
                         UpdateHistory();
 
                         state.OperationChanged = true;
+                        // The new operator can let the operands before it be reduced, as when an
+                        // operator arrives: after 8 - 2 ×, a + shows 6, and a × then brackets 8 - 2.
+                        int operations = math.Operation.Count;
+                        if (operations >= 2)
+                        {
+                            math.EvaluateExpression(opPrec, "RAD");
+                            state.Number = math.Operand[math.Operand.Count - 1];
+                            state.DisplayString = Methods.NumberToString(state.Number, displayMode, decPlaces, removeZeros);
+                            state.UpdateHistory = Methods.SetDigitGrouping(state.DisplayString, digGroup, CultureInfo.CurrentCulture);
+                            SetDisplay();
+                            state.OperationChanged = math.Operation.Count == operations;
+                        }
                     }
 
                     else

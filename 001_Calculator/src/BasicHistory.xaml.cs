@@ -215,10 +215,9 @@ namespace Calculator
             // Reset the opacity of the title
             TitlePanel.Opacity = 1;
 
-            // Enable the app bar
+            // Enable the app bar, unless the list was emptied from the menu
             ApplicationBarIconButton deleteButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-            // The delete-all button is re-enabled even when the list was emptied from the menu.
-            deleteButton.IsEnabled = true;
+            deleteButton.IsEnabled = historyList.Count > 0;
         }
 
         private void Copy_Click(object sender, RoutedEventArgs e)

@@ -665,7 +665,7 @@ namespace Calculator
                 for (int x = 0; x < selectedItemsList.Count; x++)
                 {
                     (selectedItemsList[x] as DoubleMemory).Value += state.Number;
-                    (selectedItemsList[x] as DoubleMemory).String = Methods.NumberToString((selectedItemsList[x] as DoubleMemory).Value, displayMode, decPlaces, removeZeros);
+                    (selectedItemsList[x] as DoubleMemory).String = Methods.SetDigitGrouping(Methods.NumberToString((selectedItemsList[x] as DoubleMemory).Value, displayMode, decPlaces, removeZeros), digGroup, CultureInfo.CurrentCulture);
                 }
             }
             else
@@ -690,7 +690,7 @@ namespace Calculator
                 for (int x = 0; x < selectedItemsList.Count; x++)
                 {
                     (selectedItemsList[x] as DoubleMemory).Value -= state.Number;
-                    (selectedItemsList[x] as DoubleMemory).String = Methods.NumberToString((selectedItemsList[x] as DoubleMemory).Value, displayMode, decPlaces, removeZeros);
+                    (selectedItemsList[x] as DoubleMemory).String = Methods.SetDigitGrouping(Methods.NumberToString((selectedItemsList[x] as DoubleMemory).Value, displayMode, decPlaces, removeZeros), digGroup, CultureInfo.CurrentCulture);
                 }
             }
             else
@@ -1829,6 +1829,18 @@ namespace Calculator
                         math.Operation[math.Operation.Count - 1] = function;
                         UpdateHistory();
                         state.OperationChanged = true;
+                        // The new operator can let the operands before it be reduced, as when an
+                        // operator arrives: after 8 - 2 ×, a + shows 6, and a × then brackets 8 - 2.
+                        int operations = math.Operation.Count;
+                        if (operations >= 2)
+                        {
+                            math.EvaluateExpression(opPrec, "RAD");
+                            state.Number = math.Operand[math.Operand.Count - 1];
+                            state.DisplayString = Methods.NumberToString(state.Number, displayMode, decPlaces, removeZeros);
+                            state.UpdateHistory = Methods.SetDigitGrouping(state.DisplayString, digGroup, CultureInfo.CurrentCulture);
+                            SetDisplay();
+                            state.OperationChanged = math.Operation.Count == operations;
+                        }
                     }
                     else
                     {

@@ -255,8 +255,8 @@ namespace Calculator
             TitlePanel.Opacity = 1.0;
 
             ApplicationBarIconButton b = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-            // Re-enables delete-all even if the list is now empty after a delete from the menu.
-            b.IsEnabled = true;
+            // Re-enables delete-all unless the list is now empty after a delete from the menu.
+            b.IsEnabled = historyList.Count > 0;
         }
 
         // Copys the string to the clipboard

@@ -2022,6 +2022,17 @@ namespace Calculator
 						math.Operation[math.Operation.Count - 1] = function;
 						UpdateHistory();
 						state.OperationChanged = true;
+						// The new operator can let the operands before it be reduced, as when an
+						// operator arrives: after 8 - 2 ×, a + shows 6, and a × then brackets 8 - 2.
+						int operations = math.Operation.Count;
+						if (operations >= 2)
+						{
+							math.EvaluateExpression(opPrec, state.WordLength);
+							state.Number = math.Operand[math.Operand.Count - 1];
+							SetDisplay();
+							state.UpdateHistory = SetDigitGrouping(state.Number.ToString("F0", CultureInfo.InvariantCulture), "DEC");
+							state.OperationChanged = math.Operation.Count == operations;
+						}
 					}
 					else
 					{
@@ -2368,6 +2379,7 @@ namespace Calculator
 					else
 					{
 						state.Number = (-1) * state.Number;
+						state.Number = IntMath.CheckWordSize(state.Number, state.WordLength);
 						SetDisplay();
 						state.UpdateHistory = SetDigitGrouping(state.Number.ToString("F0", CultureInfo.InvariantCulture), "DEC");
 						state.PostFunction = "";
@@ -2452,6 +2464,7 @@ namespace Calculator
 					break;
 				case "x²":
 					state.Number = IntFunctions.PostFunction(function, state.Number);
+					state.Number = IntMath.CheckWordSize(state.Number, state.WordLength);
 					SetDisplay();
 					if (!state.BracketJustPressed)
 					{
@@ -2484,6 +2497,7 @@ namespace Calculator
 					break;
 				case "n!":
 					state.Number = IntFunctions.PostFunction(function, state.Number);
+					state.Number = IntMath.CheckWordSize(state.Number, state.WordLength);
 					SetDisplay();
 					if (!state.BracketJustPressed)
 					{

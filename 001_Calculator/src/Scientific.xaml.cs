@@ -539,9 +539,7 @@ namespace Calculator
 				{
 					DoubleMemory item = items[i] as DoubleMemory;
 					item.Value += state.Number;
-					// Changed entries are formatted without digit grouping, unlike newly added
-					// ones.
-					item.String = Methods.NumberToString(item.Value, displayMode, decPlaces, removeZeros);
+					item.String = Methods.SetDigitGrouping(Methods.NumberToString(item.Value, displayMode, decPlaces, removeZeros), digGroup, CultureInfo.CurrentCulture);
 				}
 			}
 			else
@@ -572,7 +570,7 @@ namespace Calculator
 				{
 					DoubleMemory item = items[i] as DoubleMemory;
 					item.Value -= state.Number;
-					item.String = Methods.NumberToString(item.Value, displayMode, decPlaces, removeZeros);
+					item.String = Methods.SetDigitGrouping(Methods.NumberToString(item.Value, displayMode, decPlaces, removeZeros), digGroup, CultureInfo.CurrentCulture);
 				}
 			}
 			else
@@ -2064,6 +2062,18 @@ namespace Calculator
 						math.Operation[math.Operation.Count - 1] = function;
 						UpdateHistory();
 						state.OperationChanged = true;
+						// The new operator can let the operands before it be reduced, as when an
+						// operator arrives: after 8 - 2 ×, a + shows 6, and a × then brackets 8 - 2.
+						int operations = math.Operation.Count;
+						if (operations >= 2)
+						{
+							math.EvaluateExpression(opPrec, degMode);
+							state.Number = math.Operand[math.Operand.Count - 1];
+							state.DisplayString = Methods.NumberToString(state.Number, displayMode, decPlaces, removeZeros);
+							state.UpdateHistory = Methods.SetDigitGrouping(state.DisplayString, digGroup, CultureInfo.CurrentCulture);
+							SetDisplay();
+							state.OperationChanged = math.Operation.Count == operations;
+						}
 					}
 					else
 					{

@@ -231,7 +231,7 @@ namespace Calculator
 				item.Opacity = 1;
 			}
 			TitlePanel.Opacity = 1;
-            ((ApplicationBarIconButton)ApplicationBar.Buttons[0]).IsEnabled = true;
+            ((ApplicationBarIconButton)ApplicationBar.Buttons[0]).IsEnabled = historyList.Count > 0;
 		}
 
 		private void Copy_Click(object sender, RoutedEventArgs e)

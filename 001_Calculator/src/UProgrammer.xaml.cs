@@ -2386,6 +2386,18 @@ namespace Calculator
                         UpdateHistory();
 
                         state.OperationChanged = true;
+
+                        // The new operator can let the operands before it be reduced, as when an
+                        // operator arrives: after 8 - 2 ×, a + shows 6, and a × then brackets 8 - 2.
+                        int operations = math.Operation.Count;
+                        if (operations >= 2)
+                        {
+                            math.EvaluateExpression(opPrec, state.WordLength);
+                            state.Number = math.Operand[math.Operand.Count - 1];
+                            SetDisplay();
+                            state.UpdateHistory = SetDigitGrouping(state.Number.ToString("F0", CultureInfo.InvariantCulture), "DEC");
+                            state.OperationChanged = math.Operation.Count == operations;
+                        }
                     }
                     else
                     {
@@ -2818,6 +2830,7 @@ namespace Calculator
                 case ("x²"):
                     #region Square
                     state.Number = UIntFunctions.PostFunction(function, state.Number);
+                    state.Number = UIntMath.CheckWordSize(state.Number, state.WordLength);
 
                     SetDisplay();
 
@@ -2857,6 +2870,7 @@ namespace Calculator
                 case ("n!"):
                     #region Factorial
                     state.Number = UIntFunctions.PostFunction(function, state.Number);
+                    state.Number = UIntMath.CheckWordSize(state.Number, state.WordLength);
                     SetDisplay();
 
                     if (state.BracketJustPressed == false)

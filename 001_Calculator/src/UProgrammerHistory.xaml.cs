@@ -272,7 +272,7 @@ namespace Calculator
                 historyList[i].Opacity = 1;
             }
             TitlePanel.Opacity = 1;
-            ((Microsoft.Phone.Shell.ApplicationBarIconButton)ApplicationBar.Buttons[0]).IsEnabled = true;
+            ((Microsoft.Phone.Shell.ApplicationBarIconButton)ApplicationBar.Buttons[0]).IsEnabled = historyList.Count > 0;
         }
 
         private void Copy_Click(object sender, System.Windows.RoutedEventArgs e)

@@ -639,7 +639,7 @@ namespace Calculator
                 for (int i = 0; i < selectedItems.Count; i++)
                 {
                     (selectedItems[i] as DoubleMemory).Value += state.Number;
-                    (selectedItems[i] as DoubleMemory).String = Methods.NumberToString((selectedItems[i] as DoubleMemory).Value, displayMode, decPlaces, removeZeros);
+                    (selectedItems[i] as DoubleMemory).String = Methods.SetDigitGrouping(Methods.NumberToString((selectedItems[i] as DoubleMemory).Value, displayMode, decPlaces, removeZeros), digGroup, CultureInfo.CurrentCulture);
                 }
             }
             else
@@ -668,7 +668,7 @@ namespace Calculator
                 for (int i = 0; i < selectedItems.Count; i++)
                 {
                     (selectedItems[i] as DoubleMemory).Value -= state.Number;
-                    (selectedItems[i] as DoubleMemory).String = Methods.NumberToString((selectedItems[i] as DoubleMemory).Value, displayMode, decPlaces, removeZeros);
+                    (selectedItems[i] as DoubleMemory).String = Methods.SetDigitGrouping(Methods.NumberToString((selectedItems[i] as DoubleMemory).Value, displayMode, decPlaces, removeZeros), digGroup, CultureInfo.CurrentCulture);
                 }
             }
             else
@@ -1915,6 +1915,18 @@ namespace Calculator
                         math.Operation[(math.Operation.Count) - 1] = function;
                         UpdateHistory();
                         state.OperationChanged = true;
+                        // The new operator can let the operands before it be reduced, as when an
+                        // operator arrives: after 8 - 2 ×, a + shows 6, and a × then brackets 8 - 2.
+                        int operations = math.Operation.Count;
+                        if (operations >= 2)
+                        {
+                            math.EvaluateExpression(opPrec, "RAD");
+                            state.Number = math.Operand[math.Operand.Count - 1];
+                            state.DisplayString = Methods.NumberToString(state.Number, displayMode, decPlaces, removeZeros);
+                            state.UpdateHistory = Methods.SetDigitGrouping(state.DisplayString, digGroup, CultureInfo.CurrentCulture);
+                            SetDisplay();
+                            state.OperationChanged = math.Operation.Count == operations;
+                        }
                         break;
                     }
                     // No space after brackets, roots, powers, "!" or "%", so these stay joined to

@@ -211,7 +211,7 @@ namespace Calculator {
 			TitlePanel.Opacity = 1;
 
 			ApplicationBarIconButton deleteButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-			deleteButton.IsEnabled = true;
+			deleteButton.IsEnabled = historyList.Count > 0;
 		}
 
 		private void Copy_Click(object sender, RoutedEventArgs e) {

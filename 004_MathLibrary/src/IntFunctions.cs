@@ -17,8 +17,9 @@ namespace MathLibrary
         /// <param name="operation">The operation being performed.</param>
         /// <param name="operand1">The first operand (the one before the operator).</param>
         /// <param name="operand2">The second operand (the one after the operator).</param>
+        /// <param name="wordLength">The word size in bits; ShL and ShR shift only its bits.</param>
         /// <returns>The result.</returns>
-        public static long Operation(string operation, long operand1, long operand2)
+        public static long Operation(string operation, long operand1, long operand2, int wordLength)
         {
             long result;
 
@@ -151,6 +152,9 @@ namespace MathLibrary
                 case "ShL":
                 case "ShR":
 
+                    // Only the word's low bits are shifted, so a negative number in a short word
+                    // gets zeros in its vacancies too.
+                    binaryOperand1 = binaryOperand1.Substring(64 - wordLength).PadLeft(64, '0');
                     // A negative shift count turns round into a shift the other way, so ShL by -2
                     // is the same as ShR by 2.
                     if ((operation == "ShL" && operand2 > 0) || (operation == "ShR" && operand2 < 0))

@@ -66,7 +66,7 @@ namespace MathLibrary
             // remaining slot.
             while (precedence == true && bracket == true && bi >= 2)
             {
-                Operand[bi - 2] = IntFunctions.Operation(Operation[bi - 2], Operand[bi - 2], Operand[bi - 1]);
+                Operand[bi - 2] = IntFunctions.Operation(Operation[bi - 2], Operand[bi - 2], Operand[bi - 1], wordLength);
                 Operand[bi - 2] = IntMath.CheckWordSize(Operand[bi - 2], wordLength);
 
                 // The newer operator is carried down, so it applies to the folded result and the

@@ -41,6 +41,14 @@ namespace Calculator.Tests
             Assert.Equal("14", Shown("display"));
             Assert.Equal(" 2 + 3 × 4 =", Shown("history"));
 
+            // A weaker operator in place of a stronger one lets what came before be reduced.
+            Tap("8", "-", "2", "×", "+");
+            Assert.Equal("6", Shown("display"));
+            Tap("×");
+            Assert.Equal(" (8 - 2) ×", Shown("history"));
+            Tap("+", "1", "=");
+            Assert.Equal("7", Shown("display"));
+
             InSettings(() => Tap("opPrecCheckBox"));
             Tap("2", "+", "3", "×", "4", "=");
             Assert.Equal("20", Shown("display"));
@@ -127,6 +135,11 @@ namespace Calculator.Tests
             Assert.Equal("[9]", Shown("memoryMultiselectList"));
             Tap("clear memory");
             Assert.Equal("[]", Shown("memoryMultiselectList"));
+
+            Tap("M", "1", "0", "0", "0", "M", "add", "select");
+            Assert.Null(Phone.Select("memoryMultiselectList", 0));
+            Tap("add");
+            Assert.Equal("[2,000]", Shown("memoryMultiselectList"));
         }
 
         [Fact]
@@ -188,6 +201,9 @@ namespace Calculator.Tests
 
             Tap("recent");
             Assert.Equal("[]", Shown("historyListBox"));
+            Assert.Null(Phone.Back());
+            Tap("1", "+", "1", "=", "recent");
+            DeleteTheLastHistoryEntry("1 + 1 = 2");
         }
 
         [Fact]

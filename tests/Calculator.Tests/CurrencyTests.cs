@@ -85,11 +85,15 @@ namespace Calculator.Tests
             Tap("2", "+", "3", "×", "4", "=");
             Assert.Equal("£14.00", Shown("display"));
             Assert.Equal(" 2 + 3 × 4 =", Shown("history"));
+            Tap("8", "-", "2", "×", "+");
+            Assert.Equal("£6.00", Shown("display"));
+            Tap("1", "=");
+            Assert.Equal("£7.00", Shown("display"));
             Tap("8", "÷", "2", "-", "5", "0", "%", "=");
             Assert.Equal("£2.00", Shown("display"));
 
             Tap("recent");
-            Assert.Equal("[8 ÷ 2 - 50% = 2.00 £2.00 = $3.18 | 2 + 3 × 4 = 14.00 £14.00 = $22.28]", Shown("historyListBox"));
+            Assert.Equal("[8 ÷ 2 - 50% = 2.00 £2.00 = $3.18 | 8 - 2 + 1 = 7.00 £7.00 = $11.14 | 2 + 3 × 4 = 14.00 £14.00 = $22.28]", Shown("historyListBox"));
         }
 
         [Fact]
@@ -205,6 +209,11 @@ namespace Calculator.Tests
             OpenFromHub("currency");
             Assert.Equal("£7.96", Shown("display"));
             Assert.Equal("$12.66", Shown("convertToDisplay"));
+
+            Tap("C", "1", "0", "0", "0", "mem", "add", "select");
+            Assert.Null(Phone.Select("memoryMultiselectList", 1));
+            Tap("add");
+            Assert.Equal("[5.00 | 2,000.00]", Shown("memoryMultiselectList"));
         }
 
         [Fact]
@@ -228,6 +237,9 @@ namespace Calculator.Tests
             Tap("delete");
             Assert.Null(Phone.Answer(0));
             Assert.Equal("no history", Shown("noHistory"));
+            Assert.Null(Phone.Back());
+            Tap("1", "+", "1", "=", "recent");
+            DeleteTheLastHistoryEntry("1 + 1 = 2.00");
         }
 
         [Fact]

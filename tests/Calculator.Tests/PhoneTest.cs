@@ -46,6 +46,15 @@ namespace Calculator.Tests
             Tap(tile);
         }
 
+        /// <summary>On a history page: deletes its one entry from the entry's menu, which leaves no history and delete-all disabled.</summary>
+        protected void DeleteTheLastHistoryEntry(string entry)
+        {
+            Assert.Null(Phone.Hold(entry));
+            Tap("delete");
+            Assert.Equal("no history", Shown("noHistory"));
+            Assert.Equal("(disabled) delete", Shown("app bar"));
+        }
+
         /// <summary>Taps each target in turn.</summary>
         protected void Tap(params string[] targets)
         {

@@ -44,6 +44,10 @@ namespace Calculator.Tests
             Assert.Equal("8", Shown("display"));
             Tap("9", "×", "(", "2", "+", "1", ")", "=");
             Assert.Equal("27", Shown("display"));
+            Tap("8", "-", "2", "×", "+");
+            Assert.Equal("6", Shown("display"));
+            Tap("1", "=");
+            Assert.Equal("7", Shown("display"));
 
             Tap("7", "÷", "0", "=");
             Assert.Contains("Division by zero", Shown("box"));
@@ -158,7 +162,13 @@ namespace Calculator.Tests
             Assert.Null(Phone.Select("wordSize", 3));
             Assert.Equal("-128 → 127", Shown("rangeTextBlock"));
             Assert.Null(Phone.Back());
+            Tap("1", "2", "shift", "x²");
+            Assert.Equal("-112", Shown("display"));
+            Tap("6", "shift", "n!");
+            Assert.Equal("-48", Shown("display"));
             Tap("1", "2", "7", "+", "1", "=");
+            Assert.Equal("-128", Shown("display"));
+            Tap("±");
             Assert.Equal("-128", Shown("display"));
 
             Tap("settings", "signedCheckBox");
@@ -166,6 +176,10 @@ namespace Calculator.Tests
             Assert.Null(Phone.Back());
             Tap("2", "5", "5", "+", "1", "=");
             Assert.Equal("0", Shown("display"));
+            Tap("2", "0", "shift", "x²");
+            Assert.Equal("144", Shown("display"));
+            Tap("6", "shift", "n!");
+            Assert.Equal("208", Shown("display"));
         }
 
         [Theory, InlineData(true), InlineData(false)]
@@ -197,6 +211,9 @@ namespace Calculator.Tests
             Tap("delete");
             Assert.Null(Phone.Answer(0));
             Assert.Equal("no history", Shown("noHistory"));
+            Assert.Null(Phone.Back());
+            Tap("1", "+", "1", "=", "recent");
+            DeleteTheLastHistoryEntry("1 + 1 = 2");
         }
 
         [Fact]
@@ -212,10 +229,11 @@ namespace Calculator.Tests
         [Fact]
         public void ShiftsTurnANegativeCountRoundAndFillWithZeros()
         {
-            Assert.Equal(2, IntFunctions.Operation("ShL", 5, -1));
-            Assert.Equal(10, IntFunctions.Operation("ShR", 5, -1));
-            Assert.Equal(5, IntFunctions.Operation("ShL", 5, 0));
-            Assert.Equal(15, IntFunctions.Operation("ShR", -1, 60));
+            Assert.Equal(2, IntFunctions.Operation("ShL", 5, -1, 64));
+            Assert.Equal(10, IntFunctions.Operation("ShR", 5, -1, 64));
+            Assert.Equal(5, IntFunctions.Operation("ShL", 5, 0, 64));
+            Assert.Equal(15, IntFunctions.Operation("ShR", -1, 60, 64));
+            Assert.Equal(64, IntMath.CheckWordSize(IntFunctions.Operation("ShR", -128, 1, 8), 8));
         }
 
         [Fact]

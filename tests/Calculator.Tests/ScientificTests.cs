@@ -49,6 +49,11 @@ namespace Calculator.Tests
             Tap("(", "2", "+", "3", ")", "×", "4", "=");
             Assert.Equal("20", Shown("display"));
 
+            Tap("8", "-", "2", "×", "+");
+            Assert.Equal("6", Shown("display"));
+            Tap("1", "=");
+            Assert.Equal("7", Shown("display"));
+
             Tap("2", "×", "(", "7");
             Fn("mod");
             Tap("3", "+", "1", "=");
@@ -168,6 +173,11 @@ namespace Calculator.Tests
             Tap("delete");
             Assert.Equal("[4]", Shown("memoryMultiselectList"));
             Assert.StartsWith("add | subtract | select", Shown("app bar"));
+
+            Tap("mem", "1", "0", "0", "0", "mem", "add", "select");
+            Assert.Null(Phone.Select("memoryMultiselectList", 1));
+            Tap("add");
+            Assert.Equal("[4 | 2,000]", Shown("memoryMultiselectList"));
         }
 
         [Fact]
@@ -233,6 +243,9 @@ namespace Calculator.Tests
             Assert.Null(Phone.Back());
             Tap("recent");
             Assert.Equal("[]", Shown("historyListBox"));
+            Assert.Null(Phone.Back());
+            Tap("1", "+", "1", "=", "recent");
+            DeleteTheLastHistoryEntry("1 + 1 = 2");
         }
 
         [Fact]

@@ -34,12 +34,16 @@ namespace Calculator.Tests
         [Fact]
         public void ArithmeticKeepsTheConversionInTheHistory()
         {
+            Tap("8", "-", "2", "×", "+");
+            Assert.Equal("6 °C", Shown("display"));
+            Tap("1", "=");
+            Assert.Equal("7 °C", Shown("display"));
             Tap("2", "+", "3", "×", "4", "=");
             Assert.Equal(" 2 + 3 × 4 =", Shown("history"));
             Assert.Equal("14 °C", Shown("display"));
 
             Tap("recent");
-            Assert.Equal("[2 + 3 × 4 = 14 14 °C = 57.2 °F]", Shown("historyListBox"));
+            Assert.Equal("[2 + 3 × 4 = 14 14 °C = 57.2 °F | 8 - 2 + 1 = 7 7 °C = 44.6 °F]", Shown("historyListBox"));
         }
 
         [Fact]
@@ -106,6 +110,11 @@ namespace Calculator.Tests
             Assert.Equal("110.89238845144'", Shown("convertToDisplay"));
             Tap("mem");
             Assert.Equal("[125]", Shown("memoryMultiselectList"));
+
+            Tap("mem", "C", "1", "0", "0", "0", "mem", "select");
+            Assert.Null(Phone.Select("memoryMultiselectList", 0));
+            Tap("add");
+            Assert.Equal("[1,125]", Shown("memoryMultiselectList"));
         }
 
         [Fact]
@@ -130,6 +139,9 @@ namespace Calculator.Tests
             Tap("delete");
             Assert.Null(Phone.Answer(0));
             Assert.Equal("no history", Shown("noHistory"));
+            Assert.Null(Phone.Back());
+            Tap("1", "+", "1", "=", "recent");
+            DeleteTheLastHistoryEntry("1 + 1 = 2");
         }
 
         [Fact]
