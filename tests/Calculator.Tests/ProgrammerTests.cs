@@ -72,6 +72,10 @@ namespace Calculator.Tests
 
             Assert.Null(Phone.Type("asciiTextBox", "Hÿ"));
             Assert.Equal("48 ff", Shown("hexDisplay"));
+            Assert.Null(Phone.Type("asciiTextBox", "Hi"));
+            Assert.Equal("48 69", Shown("hexDisplay"));
+            Assert.Null(Phone.Type("asciiTextBox", "Hi!"));
+            Assert.Equal("48 69 21", Shown("hexDisplay"));
         }
 
         [Theory, InlineData(true), InlineData(false)]

@@ -161,19 +161,23 @@ namespace System.Windows.Controls
 
     public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
 
+    /// <summary>Setting Text raises TextChanged, even when the text stays the same, as the phone's text box does.</summary>
     public class TextBox : Control
     {
-        public string Text { get { return Get(""); } set { Set(value ?? ""); } }
+        public string Text
+        {
+            get { return Get(""); }
+            set
+            {
+                Set(value ?? "");
+                TextChanged?.Invoke(this, new TextChangedEventArgs());
+            }
+        }
+
         public int SelectionStart { get { return Get(0); } set { Set(value); } }
         public InputScope InputScope { get { return Get<InputScope>(); } set { Set(value); } }
 
         public event TextChangedEventHandler TextChanged;
-
-        internal override void OnValueChanged(string name, object oldValue, object newValue)
-        {
-            if (name == "Text")
-                TextChanged?.Invoke(this, new TextChangedEventArgs());
-        }
     }
 
     public class Slider : Control
