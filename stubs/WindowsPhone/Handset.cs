@@ -46,6 +46,7 @@ namespace PhoneStandIn
         internal readonly Dictionary<string, ScheduledAction> ScheduledActions = new Dictionary<string, ScheduledAction>();
         internal readonly List<string> Toasts = new List<string>();
         internal ContextMenu OpenMenu;
+        internal LongListSelector OpenGroupView;
         internal PhoneApplicationFrame Frame;
         internal Box OpenBox;
 
@@ -75,6 +76,7 @@ namespace PhoneStandIn
             System.IO.IsolatedStorage.IsolatedStorageSettings.Forget();
             Control.Focused = null;
             OpenMenu = null;
+            OpenGroupView = null;
             OpenBox = null;
             Frame = null;
             Deployment.Current = new Deployment();
@@ -214,6 +216,14 @@ namespace PhoneStandIn
                 item.OnClick();
                 return null;
             }
+            if (OpenGroupView != null)
+            {
+                var group = OpenGroupView.GroupView.Containers.FirstOrDefault(g => Row(g) == target && IsHitTestable(g));
+                if (group == null)
+                    return "the group view is open: tap a group";
+                OpenGroupView.CloseGroupView(group);
+                return null;
+            }
             var bar = AppBarItems().FirstOrDefault(b => b.Text == target);
             if (bar != null)
             {
@@ -326,7 +336,7 @@ namespace PhoneStandIn
             return result;
         }
 
-        /// <summary>The back key: it answers an open box with none, closes a menu or the keyboard (the text box loses the focus), else goes to the page; at the first page the app closes.</summary>
+        /// <summary>The back key: it answers an open box with none, closes a menu, the group view or the keyboard (the text box loses the focus), else goes to the page; at the first page the app closes.</summary>
         public string Back()
         {
             if (OpenBox != null)
@@ -337,6 +347,8 @@ namespace PhoneStandIn
                 var keyboard = Control.Focused as TextBox;
                 if (OpenMenu != null)
                     OpenMenu.IsOpen = false;
+                else if (OpenGroupView != null)
+                    OpenGroupView.CloseGroupView(null);
                 else if (keyboard != null)
                 {
                     Control.Focused = null;
@@ -454,11 +466,17 @@ namespace PhoneStandIn
             if (content == null || content is PivotItem || content is ScrollViewer)
                 return null;
             if (content.Content is FrameworkElement)
-                return string.Join(" ", Shown((FrameworkElement)content.Content).Select(Text).Where(t => !string.IsNullOrEmpty(t)));
+                return Row((FrameworkElement)content.Content);
             return content.Content == null ? null : Convert.ToString(content.Content);
         }
 
-        /// <summary>The screen as text: the page, each shown named element, keys, lists, the open box or menu, the app bar, and what changed outside the app.</summary>
+        /// <summary>The texts shown in an element and below it, as one line.</summary>
+        static string Row(FrameworkElement element)
+        {
+            return string.Join(" ", Shown(element).Select(Text).Where(t => !string.IsNullOrEmpty(t)));
+        }
+
+        /// <summary>The screen as text: the page, each shown named element, keys, lists, the open box, menu or group view, the app bar, and what changed outside the app.</summary>
         public string Show()
         {
             var text = new StringBuilder();
@@ -494,8 +512,8 @@ namespace PhoneStandIn
                 var list = element as ItemsControl;
                 if (list != null && !(element is ListPicker) && !(element is Pivot) && element.Name != null)
                 {
-                    var rows = list.Containers.Where(c => c.Visibility == Visibility.Visible)
-                        .Select(c => string.Join(" ", Shown(c).Select(Text).Where(t => !string.IsNullOrEmpty(t)))).ToList();
+                    var rows = list.Containers.Skip((list as LongListSelector)?.FirstShown ?? 0)
+                        .Where(c => c.Visibility == Visibility.Visible).Select(Row).ToList();
                     text.AppendLine(element.Name + ": [" + string.Join(" | ", rows.Take(40)) + (rows.Count > 40 ? " | (" + (rows.Count - 40) + " more)" : "") + "]");
                 }
                 string shown = Text(element);
@@ -513,6 +531,8 @@ namespace PhoneStandIn
                 text.AppendLine("tray: " + indicator.Text);
             if (OpenMenu != null)
                 text.AppendLine("menu: " + string.Join(" | ", OpenMenu.Containers.Select(m => (((Control)m).IsEnabled ? "" : "(disabled) ") + Text(m))));
+            if (OpenGroupView != null)
+                text.AppendLine("groups: " + string.Join(" | ", OpenGroupView.GroupView.Containers.Select(Row)));
             var bar = AppBarItems().ToList();
             if (bar.Count > 0)
                 text.AppendLine("app bar: " + string.Join(" | ", bar.Select(b => (b.IsEnabled ? "" : "(disabled) ") + b.Text)));

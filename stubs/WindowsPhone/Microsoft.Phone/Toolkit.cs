@@ -103,10 +103,13 @@ namespace Microsoft.Phone.Controls
 
     /// <summary>
     /// A long list, grouped unless IsFlatList: each group shows its header (GroupHeaderTemplate)
-    /// and then its items. Selecting an item raises SelectionChanged.
+    /// and then its items. Selecting an item raises SelectionChanged. A tap on a header opens the
+    /// group view, the groups through GroupItemTemplate; choosing one scrolls the list to it.
     /// </summary>
     public class LongListSelector : Selector
     {
+        object scrolledTo;
+
         public bool IsFlatList { get { return Get(false); } set { Set(value); Regenerate(); } }
         public DataTemplate GroupHeaderTemplate { get { return Get<DataTemplate>(); } set { Set(value); } }
         public DataTemplate GroupItemTemplate { get { return Get<DataTemplate>(); } set { Set(value); } }
@@ -124,12 +127,40 @@ namespace Microsoft.Phone.Controls
             }
         }
 
+        /// <summary>The group view last opened: the groups, each through GroupItemTemplate.</summary>
+        internal ItemsControl GroupView { get; private set; }
+
+        /// <summary>The first container shown: the header of the group last chosen in the group view, else the top.</summary>
+        internal int FirstShown
+        {
+            get { return Math.Max(0, ShownItems.ToList().IndexOf(new Group(scrolledTo))); }
+        }
+
         internal override FrameworkElement CreateContainer(object item)
         {
             var group = item as Group;
             if (group == null)
                 return base.CreateContainer(item);
-            return GroupHeaderTemplate == null ? null : GroupHeaderTemplate.Build(group.Value);
+            if (GroupHeaderTemplate == null)
+                return null;
+            var header = GroupHeaderTemplate.Build(group.Value);
+            header.Tap += (sender, e) => OpenGroupView();
+            return header;
+        }
+
+        void OpenGroupView()
+        {
+            GroupView = new ItemsControl { ItemTemplate = GroupItemTemplate, ItemsSource = ItemsSource.Cast<object>().ToList() };
+            Handset.Current.OpenGroupView = this;
+            GroupViewOpened?.Invoke(this, new GroupViewOpenedEventArgs());
+        }
+
+        /// <summary>Closes the group view on the chosen group's container (null, as the back key does: where the list was).</summary>
+        internal void CloseGroupView(FrameworkElement chosen)
+        {
+            Handset.Current.OpenGroupView = null;
+            GroupViewClosing?.Invoke(this, new GroupViewClosingEventArgs());
+            scrolledTo = GroupView.ItemOf(chosen) ?? scrolledTo;
         }
 
         internal override IEnumerable<object> SelectableItems
