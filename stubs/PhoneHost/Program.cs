@@ -1,26 +1,35 @@
 // Stand-in for the phone's shell: launches the app and takes the user's gestures as typed lines.
 using System;
+using System.Linq;
 using PhoneStandIn;
 
 namespace PhoneHost
 {
     /// <summary>
     /// Commands, one a line: tap X, hold X, type X TEXT, select X N, back, answer N, start, resume,
-    /// agent, show, quit. X is an element's name or the text of what is shown; N counts from 0.
-    /// After each command the screen is printed.
+    /// agent, show, quit, launch [ADDRESS]. X is an element's name or the text of what is shown (X#N
+    /// the Nth of the keys that show it); N counts from 0. After each command the screen is printed.
+    /// The phone outlives the app: after quit it goes on until the end of input.
     /// </summary>
     static class Program
     {
+        static readonly string[] Gestures = { "tap", "hold", "type", "select", "back", "answer" };
+
         static void Main()
         {
             var phone = new Handset();
             phone.Launch();
             Console.Write(phone.Show());
             string line;
-            while (phone.IsRunning && (line = Console.ReadLine()) != null)
+            while ((line = Console.ReadLine()) != null)
             {
                 string[] words = line.Trim().Split(' ', 3);
                 string result = null;
+                if (!phone.IsRunning && Gestures.Contains(words[0]))
+                {
+                    Console.WriteLine("> the app is closed: launch it");
+                    continue;
+                }
                 switch (words[0])
                 {
                     case "":
@@ -59,8 +68,11 @@ namespace PhoneHost
                     case "quit":
                         phone.Quit();
                         break;
+                    case "launch":
+                        result = phone.LaunchTile(words.Length < 2 ? "/" : words[1]);
+                        break;
                     default:
-                        result = "commands: tap X, hold X, type X TEXT, select X N, back, answer N, start, resume, agent, show, quit";
+                        result = "commands: tap X, hold X, type X TEXT, select X N, back, answer N, start, resume, agent, show, quit, launch [ADDRESS]";
                         break;
                 }
                 if (result != null)

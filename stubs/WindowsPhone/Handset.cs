@@ -40,18 +40,21 @@ namespace PhoneStandIn
         Dispatcher dispatcher;
         Application app;
         int tasksShown, errorsShown;
+        string clipboard;
+        bool clipboardSet;
 
         internal readonly List<ShellTile> Tiles = new List<ShellTile>();
         internal readonly List<ShellTile> ChangedTiles = new List<ShellTile>();
         internal readonly Dictionary<string, ScheduledAction> ScheduledActions = new Dictionary<string, ScheduledAction>();
         internal readonly List<string> Toasts = new List<string>();
+        internal readonly List<string> Tray = new List<string>();
         internal ContextMenu OpenMenu;
         internal PhoneApplicationFrame Frame;
         internal Box OpenBox;
 
         /// <summary>What the app handed to the phone: tasks shown, the clipboard, sounds played, errors.</summary>
         public List<string> Tasks { get; } = new List<string>();
-        public string ClipboardText { get; internal set; }
+        public string ClipboardText { get { return clipboard; } internal set { clipboard = value; clipboardSet = true; } }
         public int SoundsPlayed { get; internal set; }
         public List<string> Errors { get; } = new List<string>();
         public bool IsRunning { get; private set; }
@@ -89,6 +92,16 @@ namespace PhoneStandIn
                 PhoneApplicationService.Current.RaiseLaunching();
                 Frame.Navigate(new Uri(address ?? DefaultPage, UriKind.Relative));
             });
+        }
+
+        /// <summary>A tap on the Start tile of the address ("/" is the app's own tile): an app still running is ended, then started there. Null, or why not.</summary>
+        public string LaunchTile(string address)
+        {
+            if (!Tiles.Any(t => t.NavigationUri.ToString() == address))
+                return "no tile on Start opens " + address;
+            Quit();
+            Launch(address == "/" ? null : address);
+            return null;
         }
 
         /// <summary>The user leaves the app and the phone ends it: the page is left, Deactivated, Closing, then the app's last work.</summary>
@@ -415,14 +428,24 @@ namespace PhoneStandIn
             get { return Shown(Frame?.Content as FrameworkElement); }
         }
 
+        /// <summary>The shown element of that name, else the key, list item or other element that shows that text; X#N is the Nth key that shows X.</summary>
         FrameworkElement Find(string target)
         {
             var shown = Screen.ToList();
+            int hash = target.LastIndexOf('#'), n;
+            if (hash > 0 && int.TryParse(target.Substring(hash + 1), out n))
+                return shown.Where(e => e is ButtonBase && Text(e) == target.Substring(0, hash) && IsHitTestable(e)).ElementAtOrDefault(n - 1);
             return shown.FirstOrDefault(e => e.Name == target && IsHitTestable(e))
                 ?? shown.FirstOrDefault(e => e.Name == target)
                 ?? shown.FirstOrDefault(e => e is ButtonBase && Text(e) == target && IsHitTestable(e))
-                ?? shown.FirstOrDefault(e => Ancestors(e).Any(a => a.Parent is ItemsControl) && Text(e) == target && IsHitTestable(e))
+                ?? shown.FirstOrDefault(e => Ancestors(e).Any(a => IsList(a.Parent)) && Text(e) == target && IsHitTestable(e))
                 ?? shown.FirstOrDefault(e => !(e is Panel) && Text(e) == target && IsHitTestable(e));
+        }
+
+        /// <summary>A list of items: a pivot's items are pages, not list items.</summary>
+        static bool IsList(DependencyObject element)
+        {
+            return element is ItemsControl && !(element is Pivot);
         }
 
         static IEnumerable<FrameworkElement> Ancestors(FrameworkElement element)
@@ -458,7 +481,7 @@ namespace PhoneStandIn
             return content.Content == null ? null : Convert.ToString(content.Content);
         }
 
-        /// <summary>The screen as text: the page, each shown named element, keys, lists, the open box or menu, the app bar, and what changed outside the app.</summary>
+        /// <summary>The screen as text: the page, each shown named element, texts with no name (in quotes), keys, lists, the tray's texts, the open box or menu, the app bar, and what changed outside the app.</summary>
         public string Show()
         {
             var text = new StringBuilder();
@@ -476,6 +499,9 @@ namespace PhoneStandIn
             foreach (var toast in Toasts)
                 text.AppendLine("toast: " + toast);
             Toasts.Clear();
+            if (clipboardSet)
+                text.AppendLine("clipboard: " + ClipboardText.Replace("\n", " / "));
+            clipboardSet = false;
             foreach (var task in Tasks.Skip(tasksShown))
                 text.AppendLine("task: " + task);
             tasksShown = Tasks.Count;
@@ -492,7 +518,7 @@ namespace PhoneStandIn
             foreach (var element in Screen)
             {
                 var list = element as ItemsControl;
-                if (list != null && !(element is ListPicker) && !(element is Pivot) && element.Name != null)
+                if (IsList(element) && !(element is ListPicker) && element.Name != null)
                 {
                     var rows = list.Containers.Where(c => c.Visibility == Visibility.Visible)
                         .Select(c => string.Join(" ", Shown(c).Select(Text).Where(t => !string.IsNullOrEmpty(t)))).ToList();
@@ -505,12 +531,14 @@ namespace PhoneStandIn
                     text.AppendLine(element.Name + ": " + shown);
                 else if (element is ButtonBase && IsHitTestable(element))
                     keys.Add(shown);
+                else if (element is TextBlock && shown != "" && Ancestors(element).Skip(1).All(a => a == Frame || Text(a) == null && !IsList(a)))
+                    text.AppendLine("\"" + shown + "\"");
             }
             if (keys.Count > 0)
                 text.AppendLine("keys: " + string.Join(" ", keys));
-            var indicator = SystemTray.GetProgressIndicator(Frame?.Content as DependencyObject);
-            if (indicator != null && indicator.IsVisible)
-                text.AppendLine("tray: " + indicator.Text);
+            foreach (var tray in Tray)
+                text.AppendLine("tray: " + tray);
+            Tray.Clear();
             if (OpenMenu != null)
                 text.AppendLine("menu: " + string.Join(" | ", OpenMenu.Containers.Select(m => (((Control)m).IsEnabled ? "" : "(disabled) ") + Text(m))));
             var bar = AppBarItems().ToList();

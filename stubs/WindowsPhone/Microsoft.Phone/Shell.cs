@@ -59,10 +59,22 @@ namespace Microsoft.Phone.Shell
         public Uri IconUri { get; set; }
     }
 
+    /// <summary>The tray's text: the phone notes each text it shows, since the app may hide it again before the screen is printed.</summary>
     public class ProgressIndicator : DependencyObject
     {
         public string Text { get { return Get<string>(); } set { Set(value); } }
-        public bool IsVisible { get { return Get(false); } set { Set(value); } }
+
+        public bool IsVisible
+        {
+            get { return Get(false); }
+            set
+            {
+                Set(value);
+                if (value)
+                    Handset.Current.Tray.Add(Text);
+            }
+        }
+
         public bool IsIndeterminate { get { return Get(false); } set { Set(value); } }
     }
 
