@@ -201,8 +201,6 @@ namespace Calculator.Tests
 
             Tap("recent");
             Assert.Equal("[]", Shown("historyListBox"));
-            Assert.Null(Phone.Back());
-            Tap("1", "+", "1", "=", "recent");
             DeleteTheLastHistoryEntry("1 + 1 = 2");
         }
 

@@ -46,9 +46,14 @@ namespace Calculator.Tests
             Tap(tile);
         }
 
-        /// <summary>On a history page: deletes its one entry from the entry's menu, which leaves no history and delete-all disabled.</summary>
+        /// <summary>
+        /// From an emptied history page: back to the calculator, 1 + 1 =, and on the history page
+        /// that one entry is deleted from its menu, which leaves no history and delete-all disabled.
+        /// </summary>
         protected void DeleteTheLastHistoryEntry(string entry)
         {
+            Assert.Null(Phone.Back());
+            Tap("1", "+", "1", "=", "recent");
             Assert.Null(Phone.Hold(entry));
             Tap("delete");
             Assert.Equal("no history", Shown("noHistory"));

@@ -215,8 +215,6 @@ namespace Calculator.Tests
             Tap("delete");
             Assert.Null(Phone.Answer(0));
             Assert.Equal("no history", Shown("noHistory"));
-            Assert.Null(Phone.Back());
-            Tap("1", "+", "1", "=", "recent");
             DeleteTheLastHistoryEntry("1 + 1 = 2");
         }
 

@@ -243,8 +243,6 @@ namespace Calculator.Tests
             Assert.Null(Phone.Back());
             Tap("recent");
             Assert.Equal("[]", Shown("historyListBox"));
-            Assert.Null(Phone.Back());
-            Tap("1", "+", "1", "=", "recent");
             DeleteTheLastHistoryEntry("1 + 1 = 2");
         }
 
