@@ -577,13 +577,17 @@ namespace Calculator
         {
             try
             {
-                // If only the second file fails to read, the two undo stacks come back with
-                // different lengths.
+                // If either file fails to read, both undo stacks start empty so that their
+                // lengths match.
                 stateCollection = FileMethods.ReadFromIsolatedStorage<Collection<BasicStateTax>>("Basic/TempStateTax.xml");
                 mathCollection = FileMethods.ReadFromIsolatedStorage<Collection<DoubleMath>>("Basic/TempMath.xml");
             }
 
-            catch { }
+            catch
+            {
+                stateCollection = new Collection<BasicStateTax>();
+                mathCollection = new Collection<DoubleMath>();
+            }
         }
 
         private void ReadMemory()
