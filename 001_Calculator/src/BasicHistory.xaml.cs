@@ -16,6 +16,7 @@ namespace Calculator
     public partial class BasicHistory : PhoneApplicationPage
     {
         private bool contextMenuOpen = false;
+        private bool historyLoaded = false;
         private App app = Application.Current as App;
         private General_Settings genSettings = new General_Settings();
         private ApplicationBarIconButton deleteButton = new ApplicationBarIconButton();
@@ -35,6 +36,7 @@ namespace Calculator
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             // Start to load the history list and state for this page in the background
+            historyLoaded = false;
             var backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
             backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
@@ -60,6 +62,7 @@ namespace Calculator
 
         void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            historyLoaded = true;
             // Bind the data to the history list
             historyListBox.Dispatcher.BeginInvoke(delegate
             {
@@ -81,9 +84,10 @@ namespace Calculator
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
-            // History is saved on every navigation away, including edits made by delete and
-            // delete-all.
-            SaveHistory();
+            // History is saved on every navigation away once it has loaded, including edits made
+            // by delete and delete-all.
+            if (historyLoaded)
+                SaveHistory();
         }
 
         protected override void OnBackKeyPress(CancelEventArgs e)
