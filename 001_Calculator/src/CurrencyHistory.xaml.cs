@@ -23,6 +23,10 @@ namespace Calculator
         /// of leaving the page.
         /// </summary>
         bool contextMenuOpen;
+        /// <summary>
+        /// Set once the background read of the history has completed, so the list may be saved.
+        /// </summary>
+        bool historyLoaded;
         App app = Application.Current as App;
         CalculatorLibrary.General_Settings genSettings = new CalculatorLibrary.General_Settings();
         ApplicationBarIconButton deleteButton = new ApplicationBarIconButton();
@@ -52,6 +56,7 @@ namespace Calculator
 
             // History and state are read off the UI thread; the list is bound once the worker
             // completes.
+            historyLoaded = false;
             BackgroundWorker backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
             backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
@@ -87,6 +92,7 @@ namespace Calculator
         /// </summary>
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            historyLoaded = true;
             historyListBox.Dispatcher.BeginInvoke(delegate
             {
                 // Binds the collection that ReadHistory left; if the read threw, this is the empty
@@ -107,8 +113,9 @@ namespace Calculator
         protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
-            // Saves on every navigation away, so deletions made on this page persist.
-            SaveHistory();
+            // Saves on navigation away once the history has been read, so deletions made on this
+            // page persist.
+            if (historyLoaded) SaveHistory();
         }
 
 
