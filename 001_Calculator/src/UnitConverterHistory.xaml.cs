@@ -23,6 +23,7 @@ namespace Calculator {
 		General_Settings genSettings = new General_Settings();
 
 		bool contextMenuOpen = false;
+		bool historyLoaded = false;
 
 		ApplicationBarIconButton deleteButton = new ApplicationBarIconButton();
 
@@ -53,6 +54,7 @@ namespace Calculator {
 			// define the BackgroundWorker event handlers
 			bw.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
 			bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
+			historyLoaded = false;
 			bw.RunWorkerAsync();
 
 			base.OnNavigatedTo(e);
@@ -76,6 +78,7 @@ namespace Calculator {
 			// historyList is replaced by ReadHistory, so the binding has to wait until the worker
 			// has finished.
 			historyListBox.Dispatcher.BeginInvoke(() => historyListBox.ItemsSource = historyList);
+			historyLoaded = true;
 
 			// This runs on the UI thread, so touching the application bar and noHistory directly
 			// is allowed.
@@ -90,9 +93,11 @@ namespace Calculator {
 		protected override void OnNavigatedFrom(NavigationEventArgs e) {
 			base.OnNavigatedFrom(e);
 
-			// Saving on every navigation away keeps deletions; a save before loading finishes
-			// would write the empty starting list.
-			SaveHistory();
+			// Saving on every navigation away keeps deletions; no save happens before loading
+			// finishes, as it would write the empty starting list.
+			if (historyLoaded) {
+				SaveHistory();
+			}
 		}
 
 		protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e) {
