@@ -211,7 +211,7 @@ namespace CurrencyLibrary
             dict.Add("XCD", new CurrencyItem("XCD", "", "en-029", "-$", "$", "", CurrencyResources.XCD));
             dict.Add("XDR", new CurrencyItem("XDR", "", "en-GB", "-", "", " SDR", CurrencyResources.XDR));
             dict.Add("XOF", new CurrencyItem("XOF", "", "fr-FR", "-", "", " CFA", CurrencyResources.XOF));
-            dict.Add("XPF", new CurrencyItem("XPF", "", "fr-FR", "-", "", " Fbu", CurrencyResources.XPF));
+            dict.Add("XPF", new CurrencyItem("XPF", "", "fr-FR", "-", "", " F", CurrencyResources.XPF));
             dict.Add("YER", new CurrencyItem("YER", "ye", "en-GB", "-", "", " YR", CurrencyResources.YER));
             dict.Add("ZAR", new CurrencyItem("ZAR", "za", "af-ZA", "R-", "R ", "", CurrencyResources.ZAR));
             dict.Add("ZMK", new CurrencyItem("ZMK", "zm", "en-GB", "-", "", " ZK", CurrencyResources.ZMK));
