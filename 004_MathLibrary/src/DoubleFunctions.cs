@@ -423,7 +423,11 @@ namespace MathLibrary
                     memory.Sort();
 
                     // For an even count the two middle values are averaged: 1, 2, 3, 4 gives 2.5.
-                    if ((i / 2) * 2 == i)
+                    if (i == 0)
+                    {
+                        result = double.NaN;
+                    }
+                    else if ((i / 2) * 2 == i)
                     {
                         result = (memory[(i / 2) - 1] + memory[i / 2]) / 2;
                     }
@@ -511,7 +515,7 @@ namespace MathLibrary
             }
 
             // If y is a root of an odd number and x is a negative number... [(-x)^(1/(2n+1)) is allowed where x and n are positive integers]
-            if (y < 1 && ((1 / y) % 2) != 0 && x < 0)
+            if (y < 1 && (Math.Round(1 / y) % 2) != 0 && 1 / Math.Round(1 / y) == y && x < 0)
             {
                 return -Math.Pow(Math.Abs(x), y);
             }
