@@ -108,7 +108,7 @@ namespace MathLibrary
                 fun = functionOut.Substring(functionOut.LastIndexOf(" ") + 1);
                 argument = IntFunctions.PreFunction(fun, argument, wordLength);
                 argument = IntMath.CheckWordSize(argument, wordLength);
-                functionOut = functionOut.Substring(0, functionOut.LastIndexOf(" "));
+                functionOut = functionOut.LastIndexOf(" ") >= 0 ? functionOut.Substring(0, functionOut.LastIndexOf(" ")) : "";
             }
             result = argument;
         }
