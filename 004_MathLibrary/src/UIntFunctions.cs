@@ -131,9 +131,9 @@ namespace MathLibrary
                     break;
 
                 case "ⁿCᵣ":
-                    // The 170 limit matches the one used for n!, but a UInt64 factorial wraps well
-                    // below it, above 20!, so large inputs give wrapped quotients.
-                    if (operand1 >= operand2 && operand1 >= 0 && operand2 >= 0 && operand1 <=170 && operand2 <=170)
+                    // The limit of 20 matches the one used for n!, since a UInt64 factorial wraps
+                    // above 20!.
+                    if (operand1 >= operand2 && operand1 >= 0 && operand2 >= 0 && operand1 <=20 && operand2 <=20)
                         result = UIntFunctions.Factorial(operand1) / (UIntFunctions.Factorial(operand2) * UIntFunctions.Factorial(operand1 - operand2));
                     else
                     {
@@ -143,7 +143,7 @@ namespace MathLibrary
                     break;
 
                 case "ⁿPᵣ":
-                    if (operand1 >= operand2 && operand1 >= 0 && operand2 >= 0 && operand1 <= 170 && operand2 <= 170)
+                    if (operand1 >= operand2 && operand1 >= 0 && operand2 >= 0 && operand1 <= 20 && operand2 <= 20)
                         result = Factorial(operand1) / Factorial(operand1 - operand2);
                     else
                     {
@@ -201,7 +201,7 @@ namespace MathLibrary
         }
 
         /// <summary>
-        /// x² wraps on overflow; n! above 170 returns 0 with an out-of-range message.
+        /// x² wraps on overflow; n! above 20 returns 0 with an out-of-range message.
         /// </summary>
         public static UInt64 PostFunction(string function, UInt64 argument)
         {
@@ -211,7 +211,7 @@ namespace MathLibrary
                     return argument * argument;
 
                 case "n!":
-                    if (argument <= 170)
+                    if (argument <= 20)
                         return Factorial(argument);
                     else
                     {
@@ -361,7 +361,7 @@ namespace MathLibrary
 
         /// <summary>
         /// Statistics over stored values; an empty list divides by zero, and for μ and r.m.s. that
-        /// throws because those use integer division.
+        /// throws into a divide-by-zero message because those use integer division.
         /// </summary>
         public static UInt64 MemoryFunction(string function, List<UInt64>memory)
         {
@@ -374,7 +374,15 @@ namespace MathLibrary
                 case "μ":
                     for (int i = 0; i < n; i++)
                         result += memory[i];
-                    result = result / n;
+                    try
+                    {
+                        result = result / n;
+                    }
+                    catch
+                    {
+                        result = 0;
+                        MessageBox.Show(MathResources.DivideByZero);
+                    }
                     break;
 
                 case "r.m.s.":
@@ -382,7 +390,15 @@ namespace MathLibrary
                         result += memory[i]*memory[i];
                     // The sum of squares is divided using integer division before the square root,
                     // so the mean is truncated first.
-                    result = Convert.ToUInt64(Math.Sqrt(result / n));
+                    try
+                    {
+                        result = Convert.ToUInt64(Math.Sqrt(result / n));
+                    }
+                    catch
+                    {
+                        result = 0;
+                        MessageBox.Show(MathResources.DivideByZero);
+                    }
                     break;
 
                 case "σ":
@@ -459,6 +475,11 @@ namespace MathLibrary
                     break;
 
                 case "med":
+                    if (n == 0)
+                    {
+                        MessageBox.Show(MathResources.Undefined);
+                        break;
+                    }
                     // Sorts the caller's list in place.
                     memory.Sort();
                     if (2 * (n / 2) == n)
@@ -478,8 +499,8 @@ namespace MathLibrary
         }
 
         /// <summary>
-        /// The y &lt; 1 branch can only be taken when y is 0, which returns earlier, so the plain
-        /// Math.Pow path is the one used; results beyond UInt64 throw into the out-of-range
+        /// The y &lt; 1 branch can only be taken when y is 0, which returns earlier, so the integer
+        /// squaring path is the one used; results beyond UInt64 throw into the out-of-range
         /// message.
         /// </summary>
         private static UInt64 Pow(UInt64 x, UInt64 y)
@@ -493,7 +514,18 @@ namespace MathLibrary
                     if (y<1 && 1/y % 2 != 0 && x<0)
                         return Convert.ToUInt64(-Math.Pow(x, y));
                     else
-                        return Convert.ToUInt64(Math.Pow(x, y));
+                    {
+                        UInt64 p = 1, b = x, e = y;
+                        while (e > 0)
+                        {
+                            if ((e & 1) == 1)
+                                p = checked(p * b);
+                            e >>= 1;
+                            if (e > 0)
+                                b = checked(b * b);
+                        }
+                        return p;
+                    }
                 }
                 catch
                 {
