@@ -220,10 +220,16 @@ namespace ScheduledTaskAgent1
             // Rates and update time are written under one lock so a reader never sees one without
             // the other.
             MutexRates.WaitOne();
-            DictionaryProxy<string, double> proxy = new DictionaryProxy<string, double>(currencyRates);
-            FileMethods.SaveToIsolatedStorage<DictionaryProxy<string, double>>(proxy, "Currency/RatesDictionary.xml");
-            FileMethods.SaveToIsolatedStorage<DateTime>(updateTime, "Currency/UpdateTime.xml");
-            MutexRates.ReleaseMutex();
+            try
+            {
+                DictionaryProxy<string, double> proxy = new DictionaryProxy<string, double>(currencyRates);
+                FileMethods.SaveToIsolatedStorage<DictionaryProxy<string, double>>(proxy, "Currency/RatesDictionary.xml");
+                FileMethods.SaveToIsolatedStorage<DateTime>(updateTime, "Currency/UpdateTime.xml");
+            }
+            finally
+            {
+                MutexRates.ReleaseMutex();
+            }
         }
         // read the global variable updateTime from isolated storage
         private void ReadUpdateTime()
