@@ -932,7 +932,11 @@ namespace Calculator
                 stateCollection = FileMethods.ReadFromIsolatedStorage<Collection<BasicState>>("Currency/TempState.xml");
                 mathCollection = FileMethods.ReadFromIsolatedStorage<Collection<DoubleMath>>("Currency/TempMath.xml");
             }
-            catch { }
+            catch
+            {
+                stateCollection = new Collection<BasicState>();
+                mathCollection = new Collection<DoubleMath>();
+            }
         }
 
         private void ReadMemory()

@@ -627,7 +627,11 @@ namespace Calculator
 				stateCollection = FileMethods.ReadFromIsolatedStorage<Collection<ProgrammerState>>("Programmer/TempState.xml");
 				mathCollection = FileMethods.ReadFromIsolatedStorage<Collection<IntMath>>("Programmer/TempMath.xml");
 			}
-			catch { }
+			catch
+			{
+				stateCollection = new Collection<ProgrammerState>();
+				mathCollection = new Collection<IntMath>();
+			}
 		}
 		private void ReadMemory()
 		{

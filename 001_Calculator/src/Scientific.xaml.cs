@@ -755,7 +755,8 @@ namespace Calculator
             }
 			catch
 			{
-
+				stateCollection = new Collection<ScientificState>();
+				mathCollection = new Collection<DoubleMath>();
 			}
         }
 

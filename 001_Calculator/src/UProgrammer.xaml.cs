@@ -744,7 +744,8 @@ namespace Calculator
             }
             catch
             {
-                // == Do nothing == //
+                stateCollection = new Collection<UProgrammerState>();
+                mathCollection = new Collection<UIntMath>();
             }
         }
 

@@ -872,13 +872,16 @@ namespace Calculator
         {
             try
             {
-                // Both stacks are read in one try. If the second read fails, stateCollection can
-                // be replaced while mathCollection stays empty, and the stacks would then differ
-                // in length.
+                // If either file fails to read, both undo stacks start empty so that their
+                // lengths match.
                 stateCollection = FileMethods.ReadFromIsolatedStorage<Collection<BasicState>>("UnitConverter/TempState.xml");
                 mathCollection = FileMethods.ReadFromIsolatedStorage<Collection<DoubleMath>>("UnitConverter/TempMath.xml");
             }
-            catch { }
+            catch
+            {
+                stateCollection = new Collection<BasicState>();
+                mathCollection = new Collection<DoubleMath>();
+            }
         }
 
         private void ReadMemory()
