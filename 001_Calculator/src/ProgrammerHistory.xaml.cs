@@ -22,6 +22,8 @@ namespace Calculator
 
 		private bool contextMenuOpen = false;
 
+		private bool historyLoaded = false;
+
         /// <summary>
         /// The single app bar button is added in code, so elsewhere it is reached as
         /// ApplicationBar.Buttons[0]; adding another button before it would shift that index.
@@ -55,6 +57,7 @@ namespace Calculator
 		/// </summary>
 		protected override void OnNavigatedTo(NavigationEventArgs e)
 		{
+            historyLoaded = false;
             BackgroundWorker backgroundWorker = new BackgroundWorker();
 
             backgroundWorker.DoWork += backgroundWorker_DoWork;
@@ -90,6 +93,7 @@ namespace Calculator
         /// </summary>
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            historyLoaded = true;
             historyListBox.Dispatcher.BeginInvoke(() =>
             {
                 historyListBox.ItemsSource = historyList;
@@ -106,14 +110,15 @@ namespace Calculator
         }
 
         /// <summary>
-        /// History is written on every navigation away, so single and bulk deletions persist only
-        /// through this call.
+        /// History is written on every navigation away once it has loaded, so single and bulk
+        /// deletions persist only through this call.
         /// </summary>
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
 
-            SaveHistory();
+            if (historyLoaded)
+                SaveHistory();
         }
 
         protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e)

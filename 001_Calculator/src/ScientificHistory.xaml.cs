@@ -20,6 +20,8 @@ namespace Calculator
 
 		private bool contextMenuOpen = false;
 
+		private bool historyLoaded = false;
+
         /// <summary>
         /// The app bar button is created in code and reached as ApplicationBar.Buttons[0]
         /// elsewhere; any button added before it would shift that index.
@@ -48,6 +50,7 @@ namespace Calculator
 
 		protected override void OnNavigatedTo(NavigationEventArgs e)
 		{
+            historyLoaded = false;
             BackgroundWorker backgroundWorker = new BackgroundWorker();
 
             backgroundWorker.DoWork += backgroundWorker_DoWork;
@@ -83,6 +86,7 @@ namespace Calculator
         /// </summary>
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            historyLoaded = true;
             historyListBox.Dispatcher.BeginInvoke(() =>
             {
                 historyListBox.ItemsSource = historyList;
@@ -97,13 +101,15 @@ namespace Calculator
         }
 
         /// <summary>
-        /// Writing history here is what makes single and bulk deletions persist.
+        /// Writing history here, once it has loaded, is what makes single and bulk deletions
+        /// persist.
         /// </summary>
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
 
-            SaveHistory();
+            if (historyLoaded)
+                SaveHistory();
         }
 
         protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e)

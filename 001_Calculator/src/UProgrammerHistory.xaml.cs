@@ -17,6 +17,7 @@ namespace Calculator
         private App app = App.Current as App;
         private General_Settings genSettings = new General_Settings();
         private Microsoft.Phone.Shell.ApplicationBarIconButton deleteButton = new Microsoft.Phone.Shell.ApplicationBarIconButton();
+        private bool historyLoaded = false;
         private ObservableCollection<ULong_History> historyList = new ObservableCollection<ULong_History>();
         private UProgrammerState state = new UProgrammerState(0, 0, "", "0", "", "", true, false, false, false, false);
         private Programmer_Settings settings = new Programmer_Settings();
@@ -42,6 +43,7 @@ namespace Calculator
             bw.RunWorkerCompleted += backgroundWorker_RunWorkerCompleted;
 
             // start the asynchronous operation.
+            historyLoaded = false;
             bw.RunWorkerAsync();
 
             base.OnNavigatedTo(e);
@@ -71,6 +73,7 @@ namespace Calculator
         void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // do things on the UI thread once the data is loaded
+            historyLoaded = true;
 
             // set the itemssource
             historyListBox.Dispatcher.BeginInvoke(() => { historyListBox.ItemsSource = historyList; });
@@ -88,15 +91,16 @@ namespace Calculator
 
 
         /// <summary>
-        /// The history is saved on every navigation away, so single deletions and clear-all persist
-        /// between sessions.
+        /// The history is saved on every navigation away once it has loaded, so single deletions
+        /// and clear-all persist between sessions.
         /// </summary>
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
 
             // Save the history
-            SaveHistory();
+            if (historyLoaded)
+                SaveHistory();
         }
 
         /// <summary>
