@@ -115,9 +115,7 @@ namespace MathLibrary
             {
                 function = functionOut.Substring(functionOut.LastIndexOf(" ") + 1);
                 argument = DoubleFunctions.PreFunction(function, argument, degrees);
-                // LastIndexOf returns -1 when there is no space, so Substring(0, -1) would throw;
-                // every name after the first needs a space before it.
-                functionOut = functionOut.Substring(0, functionOut.LastIndexOf(" "));
+                functionOut = functionOut.LastIndexOf(" ") >= 0 ? functionOut.Substring(0, functionOut.LastIndexOf(" ")) : "";
             }
 
             result = argument;

@@ -95,7 +95,7 @@ namespace MathLibrary
                 fun = functionOut.Substring(functionOut.LastIndexOf(" ") + 1);
                 argument = UIntFunctions.PreFunction(fun, argument, wordLength);
                 argument = UIntMath.CheckWordSize(argument, wordLength);
-                functionOut = functionOut.Substring(0, functionOut.LastIndexOf(" "));
+                functionOut = functionOut.LastIndexOf(" ") >= 0 ? functionOut.Substring(0, functionOut.LastIndexOf(" ")) : "";
             }
             result = argument;
         }
