@@ -125,9 +125,9 @@ namespace MathLibrary
                     return result;
 
                 case "ⁿCᵣ":
-                    // Factorial(20) is the last one that fits in a long; the 170 cap only holds
-                    // for double, so between 21 and 170 the products wrap around.
-                    if (operand1 >= operand2 && operand1 >= 0 && operand2 >= 0 && operand1 <= 170 && operand2 <= 170)
+                    // Factorial(20) is the last one that fits in a long, so larger arguments are
+                    // refused.
+                    if (operand1 >= operand2 && operand1 >= 0 && operand2 >= 0 && operand1 <= 20 && operand2 <= 20)
                     {
                         return result = Factorial(operand1) / (Factorial(operand2) * Factorial(operand1 - operand2));                        
                     }
@@ -138,7 +138,7 @@ namespace MathLibrary
                     }
 
                 case "ⁿPᵣ":
-                    if (operand1 >= operand2 && operand1 >= 0 && operand2 >= 0 && operand1 <= 170 && operand2 <= 170)
+                    if (operand1 >= operand2 && operand1 >= 0 && operand2 >= 0 && operand1 <= 20 && operand2 <= 20)
                     {
                         return result = Factorial(operand1) / Factorial(operand1 - operand2);                        
                     }
@@ -230,9 +230,8 @@ namespace MathLibrary
 
                 case "n!":
 
-                    // 171! would not fit in a double, so larger arguments are refused; a long
-                    // already wraps past 20!.
-                    if (argument > 170)
+                    // 21! would not fit in a long, so larger arguments are refused.
+                    if (argument > 20)
                     {
                         MessageBox.Show(MathResources.OutOfScope);
                         return 0;
@@ -401,8 +400,8 @@ namespace MathLibrary
         {
             long result = 0;
 
-            // An empty list gives a count of 0; the integer mean then divides by zero and throws,
-            // since only the "s" cases catch.
+            // An empty list gives a count of 0; the integer mean and r.m.s. then divide by zero
+            // into the divide-by-zero message.
             int i = memory.Count;
 
             double mean = 0;
@@ -419,7 +418,17 @@ namespace MathLibrary
                     }
 
                     // Integer division truncates, so the mean of 1 and 2 is 1.
-                    return result = result / i;
+                    try
+                    {
+                        result = result / i;
+                    }
+                    catch
+                    {
+                        result = 0;
+                        MessageBox.Show(MathResources.DivideByZero);
+                    }
+
+                    return result;
 
                 case ("r.m.s."):
 
@@ -430,7 +439,17 @@ namespace MathLibrary
 
                     // The mean of squares is truncated before the root: for 1 and 2, 5/2 = 2,
                     // giving √2, which rounds to 1.
-                    return result = Convert.ToInt64(Math.Sqrt((double)(result / i)));
+                    try
+                    {
+                        result = Convert.ToInt64(Math.Sqrt((double)(result / i)));
+                    }
+                    catch
+                    {
+                        result = 0;
+                        MessageBox.Show(MathResources.DivideByZero);
+                    }
+
+                    return result;
 
                 case ("σ"):
 
@@ -547,6 +566,12 @@ namespace MathLibrary
 
                 case ("med"):
 
+                    if (i == 0)
+                    {
+                        MessageBox.Show(MathResources.Undefined);
+                        return result;
+                    }
+
                     // Sorts the caller's list in place.
                     memory.Sort();
 
@@ -607,6 +632,22 @@ namespace MathLibrary
                     if (y < 1 && ((1 / y) % 2) != 0 && x < 0)
                     {
                         return Convert.ToInt64(-Math.Pow(Math.Abs(x), y));
+                    }
+
+                    // A positive power is multiplied out in whole numbers, so results past 2^53 keep
+                    // their low digits; one past the long range throws into the catch.
+                    else if (y > 0)
+                    {
+                        long p = 1, b = x, e = y;
+                        while (e > 0)
+                        {
+                            if ((e & 1) == 1)
+                                p = checked(p * b);
+                            e >>= 1;
+                            if (e > 0)
+                                b = checked(b * b);
+                        }
+                        return p;
                     }
 
                     //... else, return the value of x to the power of y 
