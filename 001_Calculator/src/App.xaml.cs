@@ -312,14 +312,19 @@ namespace Calculator
         {
             MutexRates.WaitOne();
             
-            CurrencyLibrary.DictionaryProxy<String, Double> dictProxy = new CurrencyLibrary.DictionaryProxy<String, Double>(currencyRates);
+            try
+            {
+                CurrencyLibrary.DictionaryProxy<String, Double> dictProxy = new CurrencyLibrary.DictionaryProxy<String, Double>(currencyRates);
 
-            // Rates and update time are written under the same lock, so a reader never sees a new
-            // dictionary next to the old time.
-            CalculatorLibrary.FileMethods.SaveToIsolatedStorage(dictProxy, "Currency/RatesDictionary.xml");
-            CalculatorLibrary.FileMethods.SaveToIsolatedStorage(updateTime, "Currency/UpdateTime.xml");
-
-            MutexRates.ReleaseMutex();
+                // Rates and update time are written under the same lock, so a reader never sees a
+                // new dictionary next to the old time.
+                CalculatorLibrary.FileMethods.SaveToIsolatedStorage(dictProxy, "Currency/RatesDictionary.xml");
+                CalculatorLibrary.FileMethods.SaveToIsolatedStorage(updateTime, "Currency/UpdateTime.xml");
+            }
+            finally
+            {
+                MutexRates.ReleaseMutex();
+            }
         }
 
         public void ReadRates()
