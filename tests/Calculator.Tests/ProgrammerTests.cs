@@ -53,6 +53,15 @@ namespace Calculator.Tests
             Assert.Contains("Division by zero", Shown("box"));
             Assert.Null(Phone.Answer(0));
             Assert.Equal("0", Shown("display"));
+
+            Tap("3", "fn", "xⁿ", "3", "9", "=");
+            Assert.Equal("4,052,555,153,018,976,267", Shown("display"));
+            Tap("7", "0", "fn", "ⁿCᵣ", "2", "=");
+            Assert.Contains("Error", Shown("box"));
+            Assert.Null(Phone.Answer(0));
+            Tap("2", "1", "fn", "n!");
+            Assert.Contains("Must be between 0 and 20!", Shown("box"));
+            Assert.Null(Phone.Answer(0));
         }
 
         [Theory, InlineData(true), InlineData(false)]

@@ -45,6 +45,8 @@ namespace Calculator.Tests
         {
             Tap("2", "xⁿ", "1", "0", "=");
             Assert.Equal("1,024", Shown("display"));
+            Tap("2", "±", "xⁿ", "2", "±", "=");
+            Assert.Equal("0.25", Shown("display"));
 
             Tap("(", "2", "+", "3", ")", "×", "4", "=");
             Assert.Equal("20", Shown("display"));
