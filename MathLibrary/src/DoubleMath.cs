@@ -31,8 +31,8 @@ namespace MathLibrary
         public List<string> Function { get; set; }
 
         /// <summary>
-        /// Leaves one empty entry in each list, and two in Bracket counting the added 0, which is
-        /// the layout EvaluateExpression indexes.
+        /// Leaves one empty entry in each list; the first operator then adds Bracket's second
+        /// entry, giving the layout EvaluateExpression indexes.
         /// </summary>
         public void Reset()
         {
