@@ -143,8 +143,8 @@ namespace Microsoft.Phone.Controls
             string[] address = source.OriginalString.Split(new[] { '?' }, 2);
             Assembly assembly = Application.Current.GetType().Assembly;
             XElement xaml = XamlReader.Read(assembly, address[0].TrimStart('/'));
-            string type = (string)xaml.Attribute(XName.Get("Class", "http://schemas.microsoft.com/winfx/2006/xaml"));
-            var page = (PhoneApplicationPage)Activator.CreateInstance(assembly.GetType(type, true));
+            string className = (string)xaml.Attribute(XName.Get("Class", "http://schemas.microsoft.com/winfx/2006/xaml"));
+            var page = (PhoneApplicationPage)Activator.CreateInstance(assembly.GetType(className, true));
             var query = new Dictionary<string, string>();
             if (address.Length > 1)
                 foreach (string pair in address[1].Split('&').Where(p => p != ""))
@@ -166,8 +166,7 @@ namespace Microsoft.Phone.Controls
         /// <summary>The user returns to the dormant app: the page left is navigated to again.</summary>
         internal void Return()
         {
-            var page = (PhoneApplicationPage)Content;
-            page.NavigatedTo(new NavigationEventArgs());
+            ((PhoneApplicationPage)Content).NavigatedTo(new NavigationEventArgs());
         }
 
         /// <summary>The back key: the page may cancel it; else the frame goes back, or the app closes at its first page.</summary>

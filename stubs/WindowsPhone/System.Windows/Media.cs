@@ -20,7 +20,7 @@ namespace System.Windows.Media
             if (!text.StartsWith("#"))
             {
                 var named = typeof(Colors).GetProperty(text, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
-                return named == null ? FromArgb(0, 255, 255, 255) : (Color)named.GetValue(null);
+                return named == null ? Colors.Transparent : (Color)named.GetValue(null);
             }
             uint value = uint.Parse(text.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
             if (text.Length == 7)
