@@ -18,7 +18,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void K1_K2_TheAgentOfTheFullVersionRefreshesTheRatesAndTheCurrencyTiles()
+        public void TheAgentOfTheFullVersionRefreshesTheRatesAndTheCurrencyTiles()
         {
             LaunchFullVersionAndPinTheConverter();
             Assert.Equal("Updates exchange rates and live tiles.", ((PeriodicTask)ScheduledActionService.Find("Calculator2PT")).Description);
@@ -38,7 +38,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void K2_TheAgentDownloadsNothingWhileTheAppIsOpenOrTheRatesAreFresh()
+        public void TheAgentDownloadsNothingWhileTheAppIsOpenOrTheRatesAreFresh()
         {
             LaunchFullVersionAndPinTheConverter();
             StartRatesServer();
@@ -52,7 +52,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void K1_TheTrialRegistersNoTask()
+        public void TheTrialRegistersNoTask()
         {
             Assert.Equal("no task is registered", Phone.RunAgent());
         }

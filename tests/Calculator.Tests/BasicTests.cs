@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Calculator.Tests
 {
-    /// <summary>The Basic calculator (jobs B1-B8), its history page and its settings tab.</summary>
+    /// <summary>The Basic calculator, its history page and its settings tab.</summary>
     public class BasicTests : PhoneTest
     {
         /// <summary>Opens the settings tab, runs the gestures there, and goes back to the calculator.</summary>
@@ -26,7 +26,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void B1_DigitsPointAndSignMakeTheNumber()
+        public void DigitsPointAndSignMakeTheNumber()
         {
             Tap("1", "2", "3", "4", ".", "5", "±");
             Assert.Equal("-1,234.5", Shown("display"));
@@ -35,7 +35,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void B2_ChainFollowsOperatorPrecedenceUnlessItIsOff()
+        public void ChainFollowsOperatorPrecedenceUnlessItIsOff()
         {
             Tap("2", "+", "3", "×", "4", "=");
             Assert.Equal("14", Shown("display"));
@@ -55,7 +55,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void B3_PercentTakesTheLastOperandOrTheLastAnswer()
+        public void PercentTakesTheLastOperandOrTheLastAnswer()
         {
             Tap("5", "0", "+", "1", "0", "%");
             Assert.Equal("5", Shown("display"));
@@ -66,7 +66,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void B4_TaxIsAddedAndRemovedAtTheRateOfTheSettingsTab()
+        public void TaxIsAddedAndRemovedAtTheRateOfTheSettingsTab()
         {
             Tap("1", "0", "0", "+tax");
             Assert.Equal("120", Shown("display"));
@@ -80,7 +80,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void B5_ClearKeysAndUndo()
+        public void ClearKeysAndUndo()
         {
             Tap("1", "2", "3", "4", "display", "clearForward", "clearBackward");
             Assert.Equal("23", Shown("display"));
@@ -96,7 +96,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void B5_RemovingADigitLeavesANumberThatParses()
+        public void RemovingADigitLeavesANumberThatParses()
         {
             // Zeros left in front are dropped, except the one before the point.
             Tap("1", "0", "0", "5", "display", "clearForward");
@@ -109,7 +109,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void B6_MemoryStoresRecallsSortsDeletesAndClears()
+        public void MemoryStoresRecallsSortsDeletesAndClears()
         {
             Tap("1", "0", "M", "add", "M", "C", "9", "M", "add", "M", "C", "2", "M", "subtract");
             Assert.Equal("[10 | 9 | -2]", Shown("memoryMultiselectList"));
@@ -143,7 +143,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void B7_DisplayIsCopiedAndPastedThroughItsHoldMenu()
+        public void DisplayIsCopiedAndPastedThroughItsHoldMenu()
         {
             Tap("1", "2", "3", "4", "5");
             Assert.Null(Phone.Hold("display"));
@@ -157,7 +157,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void B8_StateAndHistoryComeBackAfterARestart()
+        public void StateAndHistoryComeBackAfterARestart()
         {
             Tap("9", "×", "9", "=", "2", "+", "3");
             Restart();
@@ -170,7 +170,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void G_HistoryPageReusesCopiesAndDeletes()
+        public void HistoryPageReusesCopiesAndDeletes()
         {
             Tap("recent");
             Assert.Equal("no history", Shown("noHistory"));
@@ -205,7 +205,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void H4_DisplaySettingsFormatTheResults()
+        public void DisplaySettingsFormatTheResults()
         {
             Tap("1", "2", "3", "4", "5", "6", "7");
             Assert.Equal("1,234,567", Shown("display"));
@@ -229,7 +229,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void H4_TaxBoxTidiesItsEntryAndRefusesABadOne()
+        public void TaxBoxTidiesItsEntryAndRefusesABadOne()
         {
             Tap("settings");
             Assert.Equal("20", Shown("taxTextBox"));

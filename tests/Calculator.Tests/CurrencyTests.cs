@@ -11,7 +11,7 @@ using Xunit;
 namespace Calculator.Tests
 {
     /// <summary>
-    /// A job test that may download rates. The app asks the stand-in rates server, which a test
+    /// A phone test that may download rates. The app asks the stand-in rates server, which a test
     /// starts on a free 127.0.0.1 port with stubs/RatesServer/rates.json (per US dollar: GBP 0.8,
     /// CAD 1.25, EUR 0.9, the rest as built in); before that, a closed local port, so no test
     /// reaches another address. A download merges into the built-in rates (InitialRates.Dict,
@@ -72,7 +72,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void E1_AnAmountShowsConvertedInEachCurrencysFormat()
+        public void AnAmountShowsConvertedInEachCurrencysFormat()
         {
             Tap("1", "2", ".", "5", "±");
             Assert.Equal("-£12.5", Shown("display"));
@@ -80,7 +80,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void E2_ArithmeticEndsInAHistoryEntryWithItsConversion()
+        public void ArithmeticEndsInAHistoryEntryWithItsConversion()
         {
             Tap("2", "+", "3", "×", "4", "=");
             Assert.Equal("£14.00", Shown("display"));
@@ -97,7 +97,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void E3_CurrenciesAreChosenFromTheGroupedListBySearchAndSwapped()
+        public void CurrenciesAreChosenFromTheGroupedListBySearchAndSwapped()
         {
             Tap("convertTo1");
             Assert.StartsWith("[# | a | Afghanistan, AFN £1 = 82.7047 Af |", Shown("currencyListBox"));
@@ -114,7 +114,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void E4_FavouritesAreAddedUsedAndDeleted()
+        public void FavouritesAreAddedUsedAndDeleted()
         {
             Tap("convertTo1");
             Assert.Null(Phone.Hold("Canada, CAD"));
@@ -143,7 +143,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void E5_SyncDownloadsTheRatesKeepsThemAndSurvivesAFailure()
+        public void SyncDownloadsTheRatesKeepsThemAndSurvivesAFailure()
         {
             Tap("convertTo1", "United States, USD", "1", "0", "0");
             Assert.Equal("$160.84", Shown("convertToDisplay"));
@@ -164,7 +164,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void E6_TheTrayTellsHowOldTheBuiltInRatesAre()
+        public void TheTrayTellsHowOldTheBuiltInRatesAre()
         {
             int days = (DateTime.Now - new DateTime(2013, 1, 4, 12, 0, 0)).Days;
             Assert.Equal("updated " + days + " days ago", SystemTray.ProgressIndicator.Text);
@@ -172,7 +172,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void E7_TheLiveTileShowsTheChosenPair()
+        public void TheLiveTileShowsTheChosenPair()
         {
             Tap("pin", "convertTo1", "United States, USD", "edit live tile", "live tile 1: GBP→CAD");
             string screen = Phone.Show();
@@ -186,7 +186,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void E8_MemoryClipboardClearAndUndoAndTheStateIsKept()
+        public void MemoryClipboardClearAndUndoAndTheStateIsKept()
         {
             Tap("5", "mem", "add", "mem", "C");
             Assert.Equal("£1.00", Shown("display"));
@@ -217,7 +217,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void G_TheHistoryPageReusesCopiesAndDeletesEntries()
+        public void TheHistoryPageReusesCopiesAndDeletesEntries()
         {
             Tap("2", "=", "3", "=", "recent", "2 = 2.00");
             Assert.Equal("£2.00", Shown("display"));
@@ -241,7 +241,7 @@ namespace Calculator.Tests
         }
 
         [Fact]
-        public void H7_TheSettingsTabChangesTheFormatPrecedenceAndUpdateOnOpening()
+        public void TheSettingsTabChangesTheFormatPrecedenceAndUpdateOnOpening()
         {
             Tap("settings");
             Assert.Null(Phone.Select("decPlacesSlider", 4));

@@ -10,7 +10,7 @@ using Xunit;
 namespace Calculator.Tests
 {
     /// <summary>
-    /// A job test: a fresh install (an empty store) on a phone set to en-GB, launched as the host
+    /// A test on the phone: a fresh install (an empty store) on a phone set to en-GB, launched as the host
     /// launches it, with the trial box answered. Gestures must succeed, and the app must end
     /// without an unhandled exception.
     /// </summary>

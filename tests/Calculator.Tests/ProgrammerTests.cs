@@ -10,7 +10,6 @@ namespace Calculator.Tests
     /// </summary>
     public class ProgrammerTests : PhoneTest
     {
-        /// <summary>The hub's programmer tile: Programmer while Signed is set, else UProgrammer.</summary>
         /// <summary>Opens the programmer tile, first unchecking signed in its settings tab for the unsigned one.</summary>
         void Open(bool signed)
         {
