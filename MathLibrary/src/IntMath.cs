@@ -49,46 +49,46 @@ namespace MathLibrary
         /// </summary>
         public void EvaluateExpression(bool operatorPrecedence, int wordLength)
         {
-            int bi = Operation.Count;
-            string of; Int64 ro;
+            int currentEntry = Operation.Count;
+            string functionResult; Int64 result;
 
             // The newest operator is compared with the one before it to decide whether the earlier
             // pair can be folded now.
-            Boolean precedence = CompareOperators(Operation[bi - 1], Operation[bi - 2], operatorPrecedence);
-            Boolean bracket = CompareBrackets(Bracket[bi], Bracket[bi - 1]);
+            Boolean precedence = CompareOperators(Operation[currentEntry - 1], Operation[currentEntry - 2], operatorPrecedence);
+            Boolean bracket = CompareBrackets(Bracket[currentEntry], Bracket[currentEntry - 1]);
 
-            EvaluateFunction(Function[bi - 1], Operand[bi - 1], wordLength, out of, out ro);
-            Function[bi - 1] = of;
-            Operand[bi - 1] = ro;
+            EvaluateFunction(Function[currentEntry - 1], Operand[currentEntry - 1], wordLength, out functionResult, out result);
+            Function[currentEntry - 1] = functionResult;
+            Operand[currentEntry - 1] = result;
 
             // Each pass folds the last two operands into one and shrinks every list by one entry,
             // stopping on a higher-binding older operator, an unbalanced bracket or a single
             // remaining slot.
-            while (precedence == true && bracket == true && bi >= 2)
+            while (precedence == true && bracket == true && currentEntry >= 2)
             {
-                Operand[bi - 2] = IntFunctions.Operation(Operation[bi - 2], Operand[bi - 2], Operand[bi - 1], wordLength);
-                Operand[bi - 2] = IntMath.CheckWordSize(Operand[bi - 2], wordLength);
+                Operand[currentEntry - 2] = IntFunctions.Operation(Operation[currentEntry - 2], Operand[currentEntry - 2], Operand[currentEntry - 1], wordLength);
+                Operand[currentEntry - 2] = IntMath.CheckWordSize(Operand[currentEntry - 2], wordLength);
 
                 // The newer operator is carried down, so it applies to the folded result and the
                 // next operand.
-                Operation[bi - 2] = Operation[bi - 1];
+                Operation[currentEntry - 2] = Operation[currentEntry - 1];
 
-                bi--;
-                Operation.RemoveAt(bi);
-                Operand.RemoveAt(bi);
-                // Bracket is offset by one from the other lists, so its matching entry sits at bi
-                // + 1.
-                Bracket.RemoveAt(bi + 1);
-                Function.RemoveAt(bi);
+                currentEntry--;
+                Operation.RemoveAt(currentEntry);
+                Operand.RemoveAt(currentEntry);
+                // Bracket is offset by one from the other lists, so its matching entry sits at
+                // currentEntry + 1.
+                Bracket.RemoveAt(currentEntry + 1);
+                Function.RemoveAt(currentEntry);
 
-                EvaluateFunction(Function[bi - 1], Operand[bi - 1], wordLength, out of, out ro);
-                Function[bi - 1] = of;
-                Operand[bi - 1] = ro;
+                EvaluateFunction(Function[currentEntry - 1], Operand[currentEntry - 1], wordLength, out functionResult, out result);
+                Function[currentEntry - 1] = functionResult;
+                Operand[currentEntry - 1] = result;
                 {
-                    if (bi >= 2)
+                    if (currentEntry >= 2)
                     {
-                        precedence = CompareOperators(Operation[bi - 1], Operation[bi - 2], operatorPrecedence);
-                        bracket = CompareBrackets(Bracket[bi], Bracket[bi - 1]);
+                        precedence = CompareOperators(Operation[currentEntry - 1], Operation[currentEntry - 2], operatorPrecedence);
+                        bracket = CompareBrackets(Bracket[currentEntry], Bracket[currentEntry - 1]);
                     }
                 }
             }
@@ -101,12 +101,12 @@ namespace MathLibrary
         /// </summary>
         public static void EvaluateFunction(string functionIn, Int64 argument, int wordLength, out string functionOut, out Int64 result)
         {
-            string fun = "";
+            string function = "";
             functionOut = functionIn;
             while (!functionOut.EndsWith("(") && functionOut != "")
             {
-                fun = functionOut.Substring(functionOut.LastIndexOf(" ") + 1);
-                argument = IntFunctions.PreFunction(fun, argument, wordLength);
+                function = functionOut.Substring(functionOut.LastIndexOf(" ") + 1);
+                argument = IntFunctions.PreFunction(function, argument, wordLength);
                 argument = IntMath.CheckWordSize(argument, wordLength);
                 functionOut = functionOut.LastIndexOf(" ") >= 0 ? functionOut.Substring(0, functionOut.LastIndexOf(" ")) : "";
             }
@@ -184,8 +184,7 @@ namespace MathLibrary
         /// </summary>
         private bool CompareBrackets(int bracket1, int bracket2)
         {
-            bool result=bracket1+bracket2==0;
-            return result;
+            return bracket1 + bracket2 == 0;
         }
 
         /// <summary>
@@ -196,22 +195,22 @@ namespace MathLibrary
         public static Int64 CheckWordSize(Int64 operand, int wordLength)
         {
             //get string length of binary representation
-            string operand2 = System.Convert.ToString(operand, 2);
-            if(operand2.Length>wordLength)
-                operand2 = operand2.Remove(0, operand2.Length - wordLength);
+            string binary = System.Convert.ToString(operand, 2);
+            if(binary.Length>wordLength)
+                binary = binary.Remove(0, binary.Length - wordLength);
             switch (wordLength)
             {
                 case 64:
-                    operand = System.Convert.ToInt64(operand2, 2);
+                    operand = System.Convert.ToInt64(binary, 2);
                     break;
                 case 32:
-                    operand = System.Convert.ToInt32(operand2, 2);
+                    operand = System.Convert.ToInt32(binary, 2);
                     break;
                 case 16:
-                    operand = System.Convert.ToInt16(operand2, 2);
+                    operand = System.Convert.ToInt16(binary, 2);
                     break;
                 case 8:
-                    operand = System.Convert.ToSByte(operand2, 2);
+                    operand = System.Convert.ToSByte(binary, 2);
                     break;
             }
             return operand;

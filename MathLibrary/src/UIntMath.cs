@@ -45,39 +45,39 @@ namespace MathLibrary
         /// </summary>
         public void EvaluateExpression(bool operatorPrecedence, int wordLength)
         {
-            int bi = Operation.Count;
-            string of; UInt64 ro;
+            int currentEntry = Operation.Count;
+            string functionResult; UInt64 result;
 
-            Boolean precedence = CompareOperators(Operation[bi - 1], Operation[bi - 2], operatorPrecedence);
-            Boolean bracket = CompareBrackets(Bracket[bi], Bracket[bi - 1]);
+            Boolean precedence = CompareOperators(Operation[currentEntry - 1], Operation[currentEntry - 2], operatorPrecedence);
+            Boolean bracket = CompareBrackets(Bracket[currentEntry], Bracket[currentEntry - 1]);
 
-            EvaluateFunction(Function[bi - 1], Operand[bi - 1], wordLength, out of, out ro);
-            Function[bi - 1] = of;
-            Operand[bi - 1] = ro;
+            EvaluateFunction(Function[currentEntry - 1], Operand[currentEntry - 1], wordLength, out functionResult, out result);
+            Function[currentEntry - 1] = functionResult;
+            Operand[currentEntry - 1] = result;
 
-            while (precedence == true && bracket == true && bi >= 2)
+            while (precedence == true && bracket == true && currentEntry >= 2)
             {
                 // The pair is folded with the older operator, and the result is clipped to the
                 // word length before the lists shrink.
-                Operand[bi - 2] = UIntFunctions.Operation(Operation[bi - 2], Operand[bi - 2], Operand[bi - 1]);
-                Operand[bi - 2] = UIntMath.CheckWordSize(Operand[bi - 2], wordLength);
+                Operand[currentEntry - 2] = UIntFunctions.Operation(Operation[currentEntry - 2], Operand[currentEntry - 2], Operand[currentEntry - 1]);
+                Operand[currentEntry - 2] = UIntMath.CheckWordSize(Operand[currentEntry - 2], wordLength);
 
-                Operation[bi - 2] = Operation[bi - 1];
+                Operation[currentEntry - 2] = Operation[currentEntry - 1];
 
-                bi--;
-                Operation.RemoveAt(bi);
-                Operand.RemoveAt(bi);
+                currentEntry--;
+                Operation.RemoveAt(currentEntry);
+                Operand.RemoveAt(currentEntry);
                 // Bracket entries run one index ahead of the other lists.
-                Bracket.RemoveAt(bi + 1);
-                Function.RemoveAt(bi);
+                Bracket.RemoveAt(currentEntry + 1);
+                Function.RemoveAt(currentEntry);
 
-                EvaluateFunction(Function[bi - 1], Operand[bi - 1], wordLength, out of, out ro);
-                Function[bi - 1] = of;
-                Operand[bi - 1] = ro;
-                if (bi >= 2)
+                EvaluateFunction(Function[currentEntry - 1], Operand[currentEntry - 1], wordLength, out functionResult, out result);
+                Function[currentEntry - 1] = functionResult;
+                Operand[currentEntry - 1] = result;
+                if (currentEntry >= 2)
                 {
-                    precedence = CompareOperators(Operation[bi - 1], Operation[bi - 2], operatorPrecedence);
-                    bracket = CompareBrackets(Bracket[bi], Bracket[bi - 1]);
+                    precedence = CompareOperators(Operation[currentEntry - 1], Operation[currentEntry - 2], operatorPrecedence);
+                    bracket = CompareBrackets(Bracket[currentEntry], Bracket[currentEntry - 1]);
                 }
             }
         }
@@ -88,12 +88,12 @@ namespace MathLibrary
         /// </summary>
         public static void EvaluateFunction(string functionIn, UInt64 argument, int wordLength, out string functionOut, out UInt64 result)
         {
-            string fun = "";
+            string function = "";
             functionOut = functionIn;
             while (!functionOut.EndsWith("(") && functionOut != "")
             {
-                fun = functionOut.Substring(functionOut.LastIndexOf(" ") + 1);
-                argument = UIntFunctions.PreFunction(fun, argument, wordLength);
+                function = functionOut.Substring(functionOut.LastIndexOf(" ") + 1);
+                argument = UIntFunctions.PreFunction(function, argument, wordLength);
                 argument = UIntMath.CheckWordSize(argument, wordLength);
                 functionOut = functionOut.LastIndexOf(" ") >= 0 ? functionOut.Substring(0, functionOut.LastIndexOf(" ")) : "";
             }
@@ -163,8 +163,7 @@ namespace MathLibrary
 
         private bool CompareBrackets(int bracket1, int bracket2)
         {
-            bool result = bracket1 + bracket2 == 0;
-            return result;
+            return bracket1 + bracket2 == 0;
         }
 
         /// <summary>
@@ -174,34 +173,34 @@ namespace MathLibrary
         public static UInt64 CheckWordSize(UInt64 operand, int wordLength)
         {
             //get string length of binary representation
-            Byte[] arr2 = BitConverter.GetBytes(operand);
-            BitArray ba2 = new BitArray(arr2);
-            string operand2 = "";
-            for (int i = 0; i < ba2.Length; i++)
+            Byte[] bytes = BitConverter.GetBytes(operand);
+            BitArray bits = new BitArray(bytes);
+            string binary = "";
+            for (int i = 0; i < bits.Length; i++)
             {
-                operand2 = (ba2[i] ? "1" : "0") + operand2;
+                binary = (bits[i] ? "1" : "0") + binary;
             }
             // Leading zeros are stripped so that the length check compares significant bits only;
             // an all-zero value becomes "0" so the parse still works.
-            while (operand2.StartsWith("0"))
-                operand2 = operand2.Remove(0, 1);
-            if (operand2 == "")
-                operand2 = "0";
-            if(operand2.Length>wordLength)
-                operand2 = operand2.Remove(0, operand2.Length - wordLength);
+            while (binary.StartsWith("0"))
+                binary = binary.Remove(0, 1);
+            if (binary == "")
+                binary = "0";
+            if(binary.Length>wordLength)
+                binary = binary.Remove(0, binary.Length - wordLength);
             switch (wordLength)
             {
                 case 64:
-                    operand = System.Convert.ToUInt64(operand2, 2);
+                    operand = System.Convert.ToUInt64(binary, 2);
                     break;
                 case 32:
-                    operand = System.Convert.ToUInt32(operand2, 2);
+                    operand = System.Convert.ToUInt32(binary, 2);
                     break;
                 case 16:
-                    operand = System.Convert.ToUInt16(operand2, 2);
+                    operand = System.Convert.ToUInt16(binary, 2);
                     break;
                 case 8:
-                    operand = System.Convert.ToByte(operand2, 2);
+                    operand = System.Convert.ToByte(binary, 2);
                     break;
             }
             return operand;
