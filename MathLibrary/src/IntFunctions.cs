@@ -33,32 +33,32 @@ namespace MathLibrary
             for (int i = binaryOperand2.Length; i < 64; i++)
                 binaryOperand2 = "0" + binaryOperand2;
 
-            string shifter = "";
+            string binaryResult = "";
 
             switch (operation)
             {
                 case "And":
                     for (int i = 0; i < 64; i++)
                     {
-                        shifter = shifter + ((binaryOperand1.Substring(i, 1) == "1" && binaryOperand2.Substring(i, 1) == "1") ? "1" : "0");
+                        binaryResult = binaryResult + ((binaryOperand1.Substring(i, 1) == "1" && binaryOperand2.Substring(i, 1) == "1") ? "1" : "0");
                     }
                     // Convert.ToInt64 with base 2 reads a 64-digit string starting with 1 as two's
                     // complement, so negative results come back as negative numbers.
-                    return result = Convert.ToInt64(shifter, 2);
+                    return result = Convert.ToInt64(binaryResult, 2);
 
                 case "Or":
                     for (int i = 0; i < 64; i++)
                     {
-                        shifter = shifter + ((binaryOperand1.Substring(i, 1) == "1" || binaryOperand2.Substring(i, 1) == "1") ? "1" : "0");
+                        binaryResult = binaryResult + ((binaryOperand1.Substring(i, 1) == "1" || binaryOperand2.Substring(i, 1) == "1") ? "1" : "0");
                     }
-                    return result = Convert.ToInt64(shifter, 2);
+                    return result = Convert.ToInt64(binaryResult, 2);
 
                 case "Xor":
                     for (int i = 0; i < 64; i++)
                     {
-                        shifter = shifter + (((binaryOperand1.Substring(i, 1) == "1" && binaryOperand2.Substring(i, 1) == "0") || (binaryOperand1.Substring(i, 1) == "0" && binaryOperand2.Substring(i, 1) == "1")) ? "1" : "0");
+                        binaryResult = binaryResult + (((binaryOperand1.Substring(i, 1) == "1" && binaryOperand2.Substring(i, 1) == "0") || (binaryOperand1.Substring(i, 1) == "0" && binaryOperand2.Substring(i, 1) == "1")) ? "1" : "0");
                     }
-                    return result = Convert.ToInt64(shifter, 2);
+                    return result = Convert.ToInt64(binaryResult, 2);
 
                 case "+":
                     return result = operand1 + operand2;
@@ -237,7 +237,7 @@ namespace MathLibrary
                         return 0;
                     }
 
-                    return argument = Convert.ToInt64(Factorial(argument));
+                    return argument = Factorial(argument);
 
             }
 
@@ -441,7 +441,7 @@ namespace MathLibrary
                     // giving √2, which rounds to 1.
                     try
                     {
-                        result = Convert.ToInt64(Math.Sqrt((double)(result / i)));
+                        result = Convert.ToInt64(Math.Sqrt(result / i));
                     }
                     catch
                     {
