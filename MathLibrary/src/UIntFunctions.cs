@@ -97,7 +97,7 @@ namespace MathLibrary
                     {
                         // The nth root is computed in double and rounded; a zero root gives
                         // infinity, and that conversion throws into the catch.
-                        result = System.Convert.ToUInt64(Math.Pow(System.Convert.ToDouble(operand1), System.Convert.ToDouble(1 / System.Convert.ToDouble(operand2))));
+                        result = System.Convert.ToUInt64(Math.Pow(System.Convert.ToDouble(operand1), 1 / System.Convert.ToDouble(operand2)));
                     }
                     catch
                     {
