@@ -19,19 +19,19 @@ namespace CalculatorLibrary
 		/// </summary>
 		public static List<UnitItem> CreateUnitGroup (string code)
 		{
-			List<UnitItem> l = new List<UnitItem>();
-			foreach (KeyValuePair<string, UnitItem> getter in Dict)
+			List<UnitItem> units = new List<UnitItem>();
+			foreach (KeyValuePair<string, UnitItem> entry in Dict)
 			{
 				// Dictionary enumeration order is not defined, which is why the sort below is
 				// needed for a stable display order. StartsWith(string) compares using the current
 				// culture.
-				if (getter.Key.StartsWith(code)) l.Add(getter.Value);
+				if (entry.Key.StartsWith(code)) units.Add(entry.Value);
 			}
 			// Sorts by the display name taken from the resources, not by key. string.Compare is
 			// culture-sensitive, so the order follows the current UI culture. List.Sort is not
 			// stable, so units sharing a name may appear in either order.
-			l.Sort((x,y) => string.Compare(x.Name, y.Name));
-			return l;
+			units.Sort((x,y) => string.Compare(x.Name, y.Name));
+			return units;
 		}
 		
 		static Comparison<UnitItem> w;
