@@ -68,10 +68,10 @@ namespace Calculator
         {
             try
             {
-                WebBrowserTask testLink = new WebBrowserTask();
+                WebBrowserTask webBrowserTask = new WebBrowserTask();
                 // Hard-coded store address; if it is wrong the browser simply shows an error page.
-                testLink.Uri = new Uri("http://apps.microsoft.com/webpdp/app/calculator/ea13786d-2250-49d0-9116-78b16575b7ec");
-                testLink.Show();
+                webBrowserTask.Uri = new Uri("http://apps.microsoft.com/webpdp/app/calculator/ea13786d-2250-49d0-9116-78b16575b7ec");
+                webBrowserTask.Show();
             }
             catch { }
         }
@@ -80,9 +80,9 @@ namespace Calculator
         {
             try
             {
-                WebBrowserTask testLink = new WebBrowserTask();
-                testLink.Uri = new Uri("http://changelog.example/");
-                testLink.Show();
+                WebBrowserTask webBrowserTask = new WebBrowserTask();
+                webBrowserTask.Uri = new Uri("http://changelog.example/");
+                webBrowserTask.Show();
             }
             catch { }
         }
@@ -91,9 +91,9 @@ namespace Calculator
         {
             try
             {
-                WebBrowserTask testLink = new WebBrowserTask();
-                testLink.Uri = new Uri("http://www.getlocalization.com/calculator2/");
-                testLink.Show();
+                WebBrowserTask webBrowserTask = new WebBrowserTask();
+                webBrowserTask.Uri = new Uri("http://www.getlocalization.com/calculator2/");
+                webBrowserTask.Show();
             }
             catch { }
         }

@@ -62,14 +62,14 @@ namespace Calculator {
 			if (selectionChangedCalls > 1) {
 				// First() throws if there are no active tiles, so the null check below never runs
 				// in that case.
-				ShellTile t = ShellTile.ActiveTiles.First();
+				ShellTile mainTile = ShellTile.ActiveTiles.First();
 
-				if (t != null) {
-					StandardTileData testTile = new StandardTileData {
+				if (mainTile != null) {
+					StandardTileData mainTileData = new StandardTileData {
 						BackTitle = "",
 						BackContent = "",
 					};
-					t.Update(testTile);
+					mainTile.Update(mainTileData);
 				}
 
 				SaveDefaultCalc();

@@ -70,10 +70,10 @@ namespace Calculator
                     break;
             }
 
-            var blah = new Microsoft.Phone.Controls.TurnstileTransition();
-            blah.Mode = Microsoft.Phone.Controls.TurnstileTransitionMode.ForwardIn;
+            var turnstileTransition = new Microsoft.Phone.Controls.TurnstileTransition();
+            turnstileTransition.Mode = Microsoft.Phone.Controls.TurnstileTransitionMode.ForwardIn;
             PhoneApplicationPage currPage = ((PhoneApplicationFrame)(Application.Current.RootVisual)).Content as PhoneApplicationPage;
-            var transBack = blah.GetTransition(currPage);
+            var transBack = turnstileTransition.GetTransition(currPage);
 
             transBack.Completed += delegate { transBack.Stop(); };
             transBack.Begin();
@@ -104,10 +104,10 @@ namespace Calculator
             // when the animation completes.
             e.Cancel = true;
 
-            var blah = new Microsoft.Phone.Controls.TurnstileTransition();
-            blah.Mode = Microsoft.Phone.Controls.TurnstileTransitionMode.BackwardOut;
+            var turnstileTransition = new Microsoft.Phone.Controls.TurnstileTransition();
+            turnstileTransition.Mode = Microsoft.Phone.Controls.TurnstileTransitionMode.BackwardOut;
             PhoneApplicationPage currentpage = ((PhoneApplicationFrame)(Application.Current.RootVisual)).Content as PhoneApplicationPage;
-            var transBack = blah.GetTransition(currentpage);
+            var transBack = turnstileTransition.GetTransition(currentpage);
 
             // Opacity goes to zero before leaving so the page does not flash back into view after
             // the animation ends; OnNavigatedTo restores it to 1.
