@@ -566,8 +566,8 @@ namespace Calculator
             {
                 // A fresh expression needs one slot in each list. The code elsewhere treats an
                 // empty Operation[0] as meaning no pending operation.
-                math.Bracket = new List<int> { 00 };
-                math.Operand = new List<Double> { 00 };
+                math.Bracket = new List<int> { 0 };
+                math.Operand = new List<Double> { 0 };
                 math.Operation = new List<String> { "" };
                 math.Function = new List<String> { "" };
             }
@@ -1243,12 +1243,12 @@ namespace Calculator
                     state.PreFunction = state.PreFunction.Replace("(", "");
 
                     string preFunction;
-                    double Number;
+                    double number;
 
-                    DoubleMath.EvaluateFunction(state.PreFunction, state.Number, "RAD", out preFunction, out Number);
+                    DoubleMath.EvaluateFunction(state.PreFunction, state.Number, "RAD", out preFunction, out number);
 
                     state.PreFunction = preFunction;
-                    state.Number = Number;
+                    state.Number = number;
                 }
 
                 else
@@ -1379,23 +1379,23 @@ namespace Calculator
                                 ? false
                                 : true;
 
-                            int countBackward = 0;
-                            int countForward = 0;
+                            int closeIndex = 0;
+                            int openIndex = 0;
                             int placeInsert = 0;
                             string tempHistory = state.HistoryString;
-                            int key = 1;
+                            int depth = 1;
 
                             if (needBrackets)
                             {
                                 // Scans backward for the "(" that matches the unclosed bracket.
-                                // Each ")" found raises key and each "(" lowers it, so the loop
+                                // Each ")" found raises depth and each "(" lowers it, so the loop
                                 // stops at the match and placeInsert holds its index.
-                                while (key > 0)
+                                while (depth > 0)
                                 {
-                                    countBackward = tempHistory.LastIndexOf(")");
-                                    countForward = tempHistory.LastIndexOf("(");
-                                    key = countBackward > countForward ? ++key : --key;
-                                    placeInsert = countBackward > countForward ? countBackward : countForward;
+                                    closeIndex = tempHistory.LastIndexOf(")");
+                                    openIndex = tempHistory.LastIndexOf("(");
+                                    depth = closeIndex > openIndex ? ++depth : --depth;
+                                    placeInsert = closeIndex > openIndex ? closeIndex : openIndex;
 
                                     tempHistory = tempHistory.Substring(0, placeInsert);
                                 }
@@ -1451,15 +1451,15 @@ namespace Calculator
                         if (math.Operation[0] == "")
                         {
                             string preFunction;
-                            double Number;
+                            double number;
 
-                            DoubleMath.EvaluateFunction(state.PreFunction, state.Number, "RAD", out preFunction, out Number);
+                            DoubleMath.EvaluateFunction(state.PreFunction, state.Number, "RAD", out preFunction, out number);
 
                             state.PreFunction = preFunction;
-                            state.Number = Number;
+                            state.Number = number;
                             math.Operand[0] = state.Number;
                             math.Operation[0] = function;
-                            math.Bracket.Add(00);
+                            math.Bracket.Add(0);
                             math.Function[0] = state.PreFunction;
                         }
 

@@ -1809,20 +1809,20 @@ namespace Calculator
                             // stays 0, and the "(" is inserted at position 1, after the leading
                             // space.
                             bool wrap = (Methods.CountStringOccurrences(state.HistoryString, "(") > Methods.CountStringOccurrences(state.HistoryString, ")")) ? true : false;
-                            int a = 0, b = 0, end = 0;
+                            int openIndex = 0, closeIndex = 0, end = 0;
                             if (wrap)
                             {
                                 string iterString = state.HistoryString;
-                                int iter = 1;
+                                int depth = 1;
                                 // This scans backwards, counting ")" as +1 and "(" as −1, until
                                 // the unmatched "(" is found. end finishes on the index of that
                                 // bracket.
-                                while (iter > 0)
+                                while (depth > 0)
                                 {
-                                    b = iterString.LastIndexOf(")");
-                                    a = iterString.LastIndexOf("(");
-                                    iter += (b > a) ? 1 : -1;
-                                    end = ((b > a) ? b : a);
+                                    closeIndex = iterString.LastIndexOf(")");
+                                    openIndex = iterString.LastIndexOf("(");
+                                    depth += (closeIndex > openIndex) ? 1 : -1;
+                                    end = ((closeIndex > openIndex) ? closeIndex : openIndex);
                                     iterString = iterString.Substring(0, end);
                                 }
                             }
