@@ -192,7 +192,7 @@ namespace Calculator
             {
                 // The tap puts back the original result, not the converted one; see
                 // UseResult_Click.
-                double number = ((Double_History)((sender as FrameworkElement).DataContext as Double_History_C)).Result;
+                double number = ((sender as FrameworkElement).DataContext as Double_History_C).Result;
                 state.Number = number;
 
                 // After equals the number starts a fresh calculation, so the old history string is
@@ -270,7 +270,7 @@ namespace Calculator
         private void Copy_Click(object sender, RoutedEventArgs e)
         {
             // Copies the equation and the conversion as two lines.
-            Clipboard.SetText(((Double_History)((sender as FrameworkElement).DataContext as Double_History_C)).Equation + "\n" +
+            Clipboard.SetText(((sender as FrameworkElement).DataContext as Double_History_C).Equation + "\n" +
                 ((sender as FrameworkElement).DataContext as Double_History_C).Conversion);
         }
 

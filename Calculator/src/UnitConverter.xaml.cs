@@ -760,8 +760,7 @@ namespace Calculator
 
             sortedList.Sort();
 
-            // Cast to object so that this is a reference comparison against the menu item.
-            if ((object)sender == sortDescMenuItem)
+            if (sender == sortDescMenuItem)
             {
                 sortedList.Reverse();
             }
@@ -1412,9 +1411,8 @@ namespace Calculator
                     if ((((System.Windows.Controls.Button)sender).Name).ToString() == "clearBackward" && state.DisplayString != "0")
                     {
                         state.DisplayString = state.DisplayString.Remove(state.DisplayString.Length - 1, 1);
-                        // When the last exponent digit is removed, "E" is dropped too. For
-                        // example, "2E+5" → "2E+" → "2E". The 'E' is removed, leaving "2E" ending
-                        // without 'E'... only the single trailing E is dropped.
+                        // When the removal leaves a trailing "E", that is dropped too, so "2E+"
+                        // becomes "2".
                         if (state.DisplayString.EndsWith("E"))
                         {
                             state.DisplayString = state.DisplayString.Remove(state.DisplayString.Length - 1, 1);
@@ -2605,7 +2603,7 @@ namespace Calculator
         private void ConvertHeader_Tap(object sender, GestureEventArgs e)
         {
             // The tapped header chooses which side will be replaced.
-            bool fromSelection = (((TextBlock)(sender as TextBlock)).Name).ToString() == "convertFrom1" ? true : false;
+            bool fromSelection = (sender as TextBlock).Name == "convertFrom1";
             // The first tap opens the list; a tap on the other header switches sides; a tap on the
             // same header closes it.
             if (unitsView.Opacity == 0.0)

@@ -61,8 +61,8 @@ namespace Calculator {
 
 			SwivelTransition t = new SwivelTransition();
 			t.Mode = SwivelTransitionMode.ForwardIn;
-			PhoneApplicationPage ar = ((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage;
-			ITransition trans = t.GetTransition(ar);
+			PhoneApplicationPage page = ((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage;
+			ITransition trans = t.GetTransition(page);
 			trans.Completed += delegate {
 				trans.Stop();
 			};
@@ -108,8 +108,8 @@ namespace Calculator {
 			if (!contextMenuOpen) {
 				SwivelTransition t = new SwivelTransition();
 				t.Mode = SwivelTransitionMode.BackwardOut;
-				PhoneApplicationPage ar = ((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage;
-				ITransition trans = t.GetTransition(ar);
+				PhoneApplicationPage page = ((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage;
+				ITransition trans = t.GetTransition(page);
 				trans.Completed += delegate {
 					trans.Stop();
 					LayoutRoot.Opacity = 0;
@@ -156,7 +156,7 @@ namespace Calculator {
 			if (!state.BracketJustPressed) {
 				// Taking the entry's Result, i.e. the value before conversion; "use result" takes
 				// ConvertedResult.
-				double n = ((Double_History)(((FrameworkElement)sender).DataContext as Double_History_C)).Result;
+				double n = (((FrameworkElement)sender).DataContext as Double_History_C).Result;
 
 				// After equals the old history line is discarded so the reused number starts a
 				// fresh one.
@@ -174,8 +174,8 @@ namespace Calculator {
 
 				SwivelTransition t = new SwivelTransition();
 				t.Mode = SwivelTransitionMode.BackwardOut;
-				PhoneApplicationPage ar = ((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage;
-				ITransition trans = t.GetTransition(ar);
+				PhoneApplicationPage page = ((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage;
+				ITransition trans = t.GetTransition(page);
 				trans.Completed += delegate {
 					trans.Stop();
 					// State is saved only after the animation, right before going back, so the
@@ -220,7 +220,7 @@ namespace Calculator {
 		}
 
 		private void Copy_Click(object sender, RoutedEventArgs e) {
-			Clipboard.SetText(((Double_History)((sender as FrameworkElement).DataContext as Double_History_C)).Equation
+			Clipboard.SetText(((sender as FrameworkElement).DataContext as Double_History_C).Equation
 				+ "\n" + ((sender as FrameworkElement).DataContext as Double_History_C).Conversion);
 		}
 
@@ -255,8 +255,8 @@ namespace Calculator {
 
 				SwivelTransition t = new SwivelTransition();
 				t.Mode = SwivelTransitionMode.BackwardOut;
-				PhoneApplicationPage ar = ((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage;
-				ITransition trans = t.GetTransition(ar);
+				PhoneApplicationPage page = ((PhoneApplicationFrame)Application.Current.RootVisual).Content as PhoneApplicationPage;
+				ITransition trans = t.GetTransition(page);
 				trans.Completed += delegate {
 					trans.Stop();
 					SaveState();
