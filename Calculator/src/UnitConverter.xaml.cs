@@ -458,10 +458,10 @@ namespace Calculator
             }
             else if (mainPad.Opacity == 0.0 && contextMenuOpen == false && groupViewOpen == false)
             {
-                SlideTransition slideDisplayDownTransition = new SlideTransition();
-                slideDisplayDownTransition.Mode = SlideTransitionMode.SlideUpFadeIn;
+                SlideTransition slideMainPadTrans = new SlideTransition();
+                slideMainPadTrans.Mode = SlideTransitionMode.SlideUpFadeIn;
 
-                ITransition trans = slideDisplayDownTransition.GetTransition(mainPad);
+                ITransition trans = slideMainPadTrans.GetTransition(mainPad);
                 trans.Completed += delegate
                 {
                     trans.Stop();
@@ -1155,36 +1155,36 @@ namespace Calculator
             SetDisplay();
 
             //animate the switching of display values
-            SlideTransition slideInDisplaySwitch = new SlideTransition();
-            slideInDisplaySwitch.Mode = SlideTransitionMode.SlideDownFadeOut;
-            ITransition trans = slideInDisplaySwitch.GetTransition(mainDisplay);
+            SlideTransition slideOutDisplay = new SlideTransition();
+            slideOutDisplay.Mode = SlideTransitionMode.SlideDownFadeOut;
+            ITransition trans = slideOutDisplay.GetTransition(mainDisplay);
             trans.Completed += delegate
             {
                 trans.Stop();
             };
             trans.Begin();
 
-            SlideTransition slideInConvertedDisplaySwitch = new SlideTransition();
-            slideInConvertedDisplaySwitch.Mode = SlideTransitionMode.SlideUpFadeIn;
-            ITransition trans2 = slideInConvertedDisplaySwitch.GetTransition(mainDisplay);
+            SlideTransition slideInDisplay = new SlideTransition();
+            slideInDisplay.Mode = SlideTransitionMode.SlideUpFadeIn;
+            ITransition trans2 = slideInDisplay.GetTransition(mainDisplay);
             trans2.Completed += delegate
             {
                 trans2.Stop();
             };
             trans2.Begin();
 
-            SlideTransition slideDownConvertedDisplay = new SlideTransition();
-            slideDownConvertedDisplay.Mode = SlideTransitionMode.SlideUpFadeOut;
-            ITransition trans3 = slideDownConvertedDisplay.GetTransition(convertedDisplay);
+            SlideTransition slideOutConvertedDisplay = new SlideTransition();
+            slideOutConvertedDisplay.Mode = SlideTransitionMode.SlideUpFadeOut;
+            ITransition trans3 = slideOutConvertedDisplay.GetTransition(convertedDisplay);
             trans3.Completed += delegate
             {
                 trans3.Stop();
             };
             trans3.Begin();
 
-            SlideTransition slideUpConvertedDisplay = new SlideTransition();
-            slideUpConvertedDisplay.Mode = SlideTransitionMode.SlideDownFadeIn;
-            ITransition trans4 = slideUpConvertedDisplay.GetTransition(convertedDisplay);
+            SlideTransition slideInConvertedDisplay = new SlideTransition();
+            slideInConvertedDisplay.Mode = SlideTransitionMode.SlideDownFadeIn;
+            ITransition trans4 = slideInConvertedDisplay.GetTransition(convertedDisplay);
             trans4.Completed += delegate
             {
                 trans4.Stop();
