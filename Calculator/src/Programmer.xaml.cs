@@ -511,21 +511,21 @@ namespace Calculator
 		}
 		private void SortMenuItem_Click(object sender, EventArgs e)
 		{
-			List<IntMemory> memoryList = new List<IntMemory>();
+			List<IntMemory> sortedList = new List<IntMemory>();
 			for (int x = 0; x < memoryViewModel.Count; x++)
 			{
-				memoryList.Add(memoryViewModel[x]);
+				sortedList.Add(memoryViewModel[x]);
 			}
-			memoryList.Sort();
+			sortedList.Sort();
 			if ((sender as ApplicationBarMenuItem) == sortDescMenuItem)
 			{
 				// Descending order is the ascending sort reversed. The ordering comes from
 				// IntMemory's comparison.
-				memoryList.Reverse();
+				sortedList.Reverse();
 			}
 			memoryViewModel.Clear();
 			// The view is refilled with AddRange after Clear rather than reordered item by item.
-			memoryViewModel.AddRange(memoryList);
+			memoryViewModel.AddRange(sortedList);
 			ScrollMemoryToStart();
 		}
 
@@ -2002,20 +2002,20 @@ namespace Calculator
 							int strPos = 0;
 							if (CalculatorLibrary.Methods.CountStringOccurrences(state.HistoryString, "(") > CalculatorLibrary.Methods.CountStringOccurrences(state.HistoryString, ")"))
 							{
-								int openPos = 0;
-								int closedPos = 0;
-								string strInt = state.HistoryString;
+								int lastCloseBracket = 0;
+								int lastOpenBracket = 0;
+								string tmpStr = state.HistoryString;
 								int check = 1;
 								// Scans back through the history, counting ")" against "(", to
 								// find the "(" that matches the open bracket. Its index is left in
 								// strPos.
 								while (check > 0)
 								{
-									openPos = strInt.LastIndexOf(")");
-									closedPos = strInt.LastIndexOf("(");
-									check = (openPos > closedPos) ? check += 1 : check -= 1;
-									strPos = (openPos > closedPos) ? openPos : closedPos;
-									strInt = strInt.Substring(0, strPos);
+									lastCloseBracket = tmpStr.LastIndexOf(")");
+									lastOpenBracket = tmpStr.LastIndexOf("(");
+									check = (lastCloseBracket > lastOpenBracket) ? check += 1 : check -= 1;
+									strPos = (lastCloseBracket > lastOpenBracket) ? lastCloseBracket : lastOpenBracket;
+									tmpStr = tmpStr.Substring(0, strPos);
 								}
 							}
 							state.HistoryString = state.HistoryString.Insert(strPos + 1, "(");
@@ -2170,17 +2170,17 @@ namespace Calculator
 						{
 							// After a ")", the whole bracketed group becomes the first argument.
 							// The loop finds its opening "(" so the call is inserted before it.
-							int openPos = state.HistoryString.LastIndexOf(")");
-							int closedPos = 0;
-							string strInt = state.HistoryString.Substring(0, openPos);
+							int lastCloseBracket = state.HistoryString.LastIndexOf(")");
+							int lastOpenBracket = 0;
+							string tmpStr = state.HistoryString.Substring(0, lastCloseBracket);
 							int strPos = 0, check = 1;
 							while (check > 0)
 							{
-								openPos = strInt.LastIndexOf(")");
-								closedPos = strInt.LastIndexOf("(");
-								check = (openPos > closedPos) ? check += 1 : check -= 1;
-								strPos = (openPos > closedPos) ? openPos : closedPos;
-								strInt = strInt.Substring(0, strPos);
+								lastCloseBracket = tmpStr.LastIndexOf(")");
+								lastOpenBracket = tmpStr.LastIndexOf("(");
+								check = (lastCloseBracket > lastOpenBracket) ? check += 1 : check -= 1;
+								strPos = (lastCloseBracket > lastOpenBracket) ? lastCloseBracket : lastOpenBracket;
+								tmpStr = tmpStr.Substring(0, strPos);
 							}
 							string preFunction = "";
 							int i = state.PreFunction.LastIndexOf("(");
@@ -2202,7 +2202,7 @@ namespace Calculator
 							}
 							else
 							{
-								int pos = strInt.LastIndexOf(preFunction);
+								int pos = tmpStr.LastIndexOf(preFunction);
 								state.HistoryString = state.HistoryString.Insert(pos, function + "(") + ",";
 							}
 						}
@@ -2350,25 +2350,25 @@ namespace Calculator
 					{
 						function = "negate";
 
-						int openPos = state.HistoryString.LastIndexOf(")");
-						int closedPos = 0;
-						string strInt = state.HistoryString.Substring(0, openPos);
+						int lastCloseBracket = state.HistoryString.LastIndexOf(")");
+						int lastOpenBracket = 0;
+						string tmpStr = state.HistoryString.Substring(0, lastCloseBracket);
 						int strPos = 0, check = 1;
 						while (check > 0)
 						{
-							openPos = strInt.LastIndexOf(")");
-							closedPos = strInt.LastIndexOf("(");
-							check = (openPos > closedPos) ? check += 1 : check -= 1;
-							strPos = (openPos > closedPos) ? openPos : closedPos;
-							strInt = strInt.Substring(0, strPos);
+							lastCloseBracket = tmpStr.LastIndexOf(")");
+							lastOpenBracket = tmpStr.LastIndexOf("(");
+							check = (lastCloseBracket > lastOpenBracket) ? check += 1 : check -= 1;
+							strPos = (lastCloseBracket > lastOpenBracket) ? lastCloseBracket : lastOpenBracket;
+							tmpStr = tmpStr.Substring(0, strPos);
 						}
 						if (state.PreFunction == "" || state.PreFunction.EndsWith("√") || state.PreFunction.EndsWith("ⁿ"))
 						{
-							state.HistoryString = state.HistoryString.Insert(closedPos, TranslationLibrary.AppResources.FunctionNegate);
+							state.HistoryString = state.HistoryString.Insert(lastOpenBracket, TranslationLibrary.AppResources.FunctionNegate);
 						}
 						else
 						{
-							state.HistoryString = state.HistoryString.Insert(closedPos, " " + TranslationLibrary.AppResources.FunctionNegate);
+							state.HistoryString = state.HistoryString.Insert(lastOpenBracket, " " + TranslationLibrary.AppResources.FunctionNegate);
 						}
 						// Base-power prefixes such as "2ⁿ" read as "2 ^" in the history.
 						state.HistoryString = state.HistoryString.Replace("eⁿ", "e ^");
@@ -2536,25 +2536,25 @@ namespace Calculator
 					{
 						// After ")", the prefix is written before the matching "(" so it reads as
 						// applying to the whole group.
-						int openPos = state.HistoryString.LastIndexOf(")");
-						int closedPos = 0;
-						string strInt = state.HistoryString.Substring(0, openPos);
+						int lastCloseBracket = state.HistoryString.LastIndexOf(")");
+						int lastOpenBracket = 0;
+						string tmpStr = state.HistoryString.Substring(0, lastCloseBracket);
 						int strPos = 0, check = 1;
 						while (check > 0)
 						{
-							openPos = strInt.LastIndexOf(")");
-							closedPos = strInt.LastIndexOf("(");
-							check = (openPos > closedPos) ? check += 1 : check -= 1;
-							strPos = (openPos > closedPos) ? openPos : closedPos;
-							strInt = strInt.Substring(0, strPos);
+							lastCloseBracket = tmpStr.LastIndexOf(")");
+							lastOpenBracket = tmpStr.LastIndexOf("(");
+							check = (lastCloseBracket > lastOpenBracket) ? check += 1 : check -= 1;
+							strPos = (lastCloseBracket > lastOpenBracket) ? lastCloseBracket : lastOpenBracket;
+							tmpStr = tmpStr.Substring(0, strPos);
 						}
 						if (state.PreFunction == "" || state.PreFunction.EndsWith("√") || state.PreFunction.EndsWith("ⁿ"))
 						{
-							state.HistoryString = state.HistoryString.Insert(closedPos, function);
+							state.HistoryString = state.HistoryString.Insert(lastOpenBracket, function);
 						}
 						else
 						{
-							state.HistoryString = state.HistoryString.Insert(closedPos, " " + function);
+							state.HistoryString = state.HistoryString.Insert(lastOpenBracket, " " + function);
 						}
 						state.HistoryString = state.HistoryString.Replace("eⁿ", "e ^");
 						state.HistoryString = state.HistoryString.Replace("2ⁿ", "2 ^");
@@ -2903,7 +2903,7 @@ namespace Calculator
 				}
 				else
 				{
-					state.Number = (long)IntFunctions.MemoryFunction(function, memoryList);
+					state.Number = IntFunctions.MemoryFunction(function, memoryList);
 				}
 				// Sums and means can exceed the word size, so the result is reduced to fit before
 				// display.
