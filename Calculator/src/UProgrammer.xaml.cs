@@ -531,8 +531,8 @@ namespace Calculator
             else
             {
                 // Stored values are cut to the current word length.
-                ulong I = UIntMath.CheckWordSize(state.Number, state.WordLength);
-                memoryViewModel.Add(new UIntMemory(I, SetDigitGrouping(I.ToString("F0", CultureInfo.InvariantCulture), "DEC")));
+                ulong newValue = UIntMath.CheckWordSize(state.Number, state.WordLength);
+                memoryViewModel.Add(new UIntMemory(newValue, SetDigitGrouping(newValue.ToString("F0", CultureInfo.InvariantCulture), "DEC")));
                 ScrollMemoryToEnd();
             }
 
@@ -564,8 +564,8 @@ namespace Calculator
                 // Subtracting from an empty slot stores the negated value. It wraps around in
                 // unsigned arithmetic and is then cut to the word length. For example, 1 in an
                 // 8-bit word gives 255.
-                ulong I = UIntMath.CheckWordSize((0 - state.Number), state.WordLength);
-                memoryViewModel.Add(new UIntMemory(I, SetDigitGrouping(I.ToString("F0", CultureInfo.InvariantCulture), "DEC")));
+                ulong newValue = UIntMath.CheckWordSize((0 - state.Number), state.WordLength);
+                memoryViewModel.Add(new UIntMemory(newValue, SetDigitGrouping(newValue.ToString("F0", CultureInfo.InvariantCulture), "DEC")));
                 ScrollMemoryToEnd();
             }
 
@@ -2997,8 +2997,8 @@ namespace Calculator
                 SoundEffects.PlayStandard();
             }
 
-            int ascii = Convert.ToInt32((((sender as Button).Tag).ToString()));
-            string hexASCII = Convert.ToString(ascii, 16);
+            int charCode = Convert.ToInt32((((sender as Button).Tag).ToString()));
+            string hexASCII = Convert.ToString(charCode, 16);
 
             if (state.BracketJustPressed == false)
             {
@@ -3552,35 +3552,35 @@ namespace Calculator
                 binaryString = "0";
             }
 
-            // The bit pattern is read back as a signed 64-bit value. Above long.MaxValue, i2 turns
-            // negative, and Convert.ToString(i2, 16 or 8) then prints the two's complement form,
-            // which has the same digits as the unsigned value. For example, ulong.MaxValue prints
-            // as "ffffffffffffffff".
-            long i2 = Convert.ToInt64(binaryString, 2);
+            // The bit pattern is read back as a signed 64-bit value. Above long.MaxValue,
+            // signedBits turns negative, and Convert.ToString(signedBits, 16 or 8) then prints the
+            // two's complement form, which has the same digits as the unsigned value. For example,
+            // ulong.MaxValue prints as "ffffffffffffffff".
+            long signedBits = Convert.ToInt64(binaryString, 2);
 
             display.Text = SetDigitGrouping(state.Number.ToString("F0", CultureInfo.InvariantCulture), "DEC");
 
-            // The narrower cases convert i2 to the word type. They rely on state.Number already
-            // fitting the current word length, since a wider value cannot be converted.
+            // The narrower cases convert signedBits to the word type. They rely on state.Number
+            // already fitting the current word length, since a wider value cannot be converted.
             switch (state.WordLength)
             {
                 case 64:
-                    hexDisplay.Text = SetDigitGrouping(Convert.ToString(i2, 16), "HEX");
-                    octDisplay.Text = SetDigitGrouping(Convert.ToString(i2, 8), "OCT");
+                    hexDisplay.Text = SetDigitGrouping(Convert.ToString(signedBits, 16), "HEX");
+                    octDisplay.Text = SetDigitGrouping(Convert.ToString(signedBits, 8), "OCT");
                     binDisplay.Text = SetDigitGrouping(binaryString, "BIN");
                     break;
                 case 32:
-                    hexDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt32(i2), 16), "HEX");
-                    octDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt32(i2), 8), "OCT");
-                    binDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt32(i2), 2), "BIN");
+                    hexDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt32(signedBits), 16), "HEX");
+                    octDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt32(signedBits), 8), "OCT");
+                    binDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt32(signedBits), 2), "BIN");
                     break;
                 case 16:
-                    hexDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt16(i2), 16), "HEX");
-                    octDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt16(i2), 8), "OCT");
-                    binDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt16(i2), 2), "BIN");
+                    hexDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt16(signedBits), 16), "HEX");
+                    octDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt16(signedBits), 8), "OCT");
+                    binDisplay.Text = SetDigitGrouping(Convert.ToString(Convert.ToUInt16(signedBits), 2), "BIN");
                     break;
                 case 8:
-                    byte[] bytes2 = BitConverter.GetBytes(i2);
+                    byte[] bytes2 = BitConverter.GetBytes(signedBits);
 
                     BitArray bits2 = new BitArray(bytes2);
                     string binaryString2 = "";
@@ -3604,10 +3604,10 @@ namespace Calculator
                         binaryString2 = "0";
                     }
 
-                    byte i3 = Convert.ToByte(binaryString2, 2);
+                    byte byteNumber = Convert.ToByte(binaryString2, 2);
 
-                    hexDisplay.Text = SetDigitGrouping(Convert.ToString(i3, 16), "HEX");
-                    octDisplay.Text = SetDigitGrouping(Convert.ToString(i3, 8), "OCT");
+                    hexDisplay.Text = SetDigitGrouping(Convert.ToString(byteNumber, 16), "HEX");
+                    octDisplay.Text = SetDigitGrouping(Convert.ToString(byteNumber, 8), "OCT");
                     binDisplay.Text = SetDigitGrouping(binaryString2, "BIN");
                     break;
             }
@@ -3776,28 +3776,28 @@ namespace Calculator
 
         private void CheckWordLength()
         {
-            int s = 0;
+            int newWordLength = 0;
             switch (settings.WordSize)
             {
                 case ("Qword (64 bits)"):
-                    s = 64;
+                    newWordLength = 64;
                     break;
                 case ("Dword (32 bits)"):
-                    s = 32;
+                    newWordLength = 32;
                     break;
                 case ("Word (16 bits)"):
-                    s = 16;
+                    newWordLength = 16;
                     break;
                 case ("Byte (8 bits)"):
-                    s = 8;
+                    newWordLength = 8;
                     break;
             }
 
             // A change of word length clears the pending expression, undo steps and history, and
             // cuts the number and answer to fit. Old operands could exceed the new width.
-            if (s != state.WordLength)
+            if (newWordLength != state.WordLength)
             {
-                state.WordLength = s;
+                state.WordLength = newWordLength;
 
                 math.Reset();
 
