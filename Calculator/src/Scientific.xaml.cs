@@ -531,7 +531,7 @@ namespace Calculator
 		{
 			// With items selected, Add and Subtract change those entries. With nothing selected,
 			// the current value, or its negation, is stored as a new entry.
-			if (((ICollection)memoryMultiselectList.SelectedItems).Count > 0)
+			if (memoryMultiselectList.SelectedItems.Count > 0)
 			{
 				IList items = memoryMultiselectList.SelectedItems;
 
@@ -562,7 +562,7 @@ namespace Calculator
 
         void SubtractButton_Click(object sender, EventArgs e)
         {	
-			if (((ICollection)memoryMultiselectList.SelectedItems).Count > 0)
+			if (memoryMultiselectList.SelectedItems.Count > 0)
 			{
 				IList items = memoryMultiselectList.SelectedItems;
 
@@ -1561,19 +1561,19 @@ namespace Calculator
 
 			if (!state.BracketJustPressed) 
             {
-                var buttonContent = sender as Button;
+                var button = sender as Button;
 
 				if (state.NewNumber)
 				{
 					// Pressing 0 while the display already shows a fresh "0" changes nothing.
 					// History is therefore not reset by a useless keypress.
-					if (state.DisplayString != "0" || buttonContent.Content.ToString() != "0")
+					if (state.DisplayString != "0" || button.Content.ToString() != "0")
 					{
 						if (state.EqualsJustPressed)
 						{
 							ResetHistory();
 						}
-						state.DisplayString = buttonContent.Content.ToString();
+						state.DisplayString = button.Content.ToString();
 						state.NewNumber = false;
 					}
                 }
@@ -1591,7 +1591,7 @@ namespace Calculator
 					{
 						state.DisplayString = state.DisplayString.Remove(state.DisplayString.Length - 1);
                     }
-                    state.DisplayString += buttonContent.Content.ToString();
+                    state.DisplayString += button.Content.ToString();
                 }
 
 				try
@@ -2032,12 +2032,12 @@ namespace Calculator
 							bool ind = isBracket == 0;
 
 							int lastInd = 0;
-							int lastOp;
+							int lastOpenBracket;
 							int lastCloseBracket;
 							if (ind)
                             {
 								lastInd = 0;
-								lastOp = 0;
+								lastOpenBracket = 0;
 								lastCloseBracket = 0;
 								string tmpStr = state.HistoryString;
 								int ct = 1;
@@ -2048,9 +2048,9 @@ namespace Calculator
 								while (ct > 0)
 								{
 									lastCloseBracket = tmpStr.LastIndexOf(")");
-									lastOp = tmpStr.LastIndexOf("(");
-									ct = lastCloseBracket > lastOp ? ct + 1 : ct - 1;
-									lastInd = lastCloseBracket > lastOp ? lastCloseBracket : lastOp;
+									lastOpenBracket = tmpStr.LastIndexOf("(");
+									ct = lastCloseBracket > lastOpenBracket ? ct + 1 : ct - 1;
+									lastInd = lastCloseBracket > lastOpenBracket ? lastCloseBracket : lastOpenBracket;
 									tmpStr = tmpStr.Substring(0, lastInd);
 								}
 							}
@@ -3026,7 +3026,7 @@ namespace Calculator
 		{			
 			// Deselecting the last favourite leaves selection mode and brings back the normal
 			// buttons.
-			if (((ICollection)favouritesListBox.SelectedItems).Count == 0)
+			if (favouritesListBox.SelectedItems.Count == 0)
 			{
 				favouritesListBox.IsSelectionEnabled = false;
 				mainPage.ApplicationBar.Buttons.Clear();
@@ -3189,7 +3189,7 @@ namespace Calculator
 					int i = 0;
 					// With nothing selected, the statistics use every stored value. Otherwise they
 					// use only the selected ones.
-					if (((ICollection)memoryMultiselectList.SelectedItems).Count == 0)
+					if (memoryMultiselectList.SelectedItems.Count == 0)
 					{
 						for (i = 0; i < memoryViewModel.Count; i++)
 						{
@@ -3342,7 +3342,7 @@ namespace Calculator
 					mainPage.ApplicationBar.Buttons.Add(subtractButton);
 					mainPage.ApplicationBar.Buttons.Add(deleteButton);
 				}
-				deleteButton.IsEnabled = ((ICollection)memoryMultiselectList.SelectedItems).Count == 0 ? false : true;
+				deleteButton.IsEnabled = memoryMultiselectList.SelectedItems.Count == 0 ? false : true;
 			}
 			else
             {
@@ -3374,7 +3374,7 @@ namespace Calculator
 
         private void Memory_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			deleteButton.IsEnabled = ((ICollection)memoryMultiselectList.SelectedItems).Count == 0 ? false : true;
+			deleteButton.IsEnabled = memoryMultiselectList.SelectedItems.Count == 0 ? false : true;
 		    // Any change in the selection makes the next statistic recompute its input list.
 		    memoryChanged = true;
 		}
