@@ -281,9 +281,9 @@ namespace Calculator
 
         private void Copy_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            var csvcontent = (sender as FrameworkElement).DataContext as ULong_History;
+            var entry = (sender as FrameworkElement).DataContext as ULong_History;
             // Copies the entry's equation text, not only its result.
-            System.Windows.Clipboard.SetText(csvcontent.Equation);
+            System.Windows.Clipboard.SetText(entry.Equation);
         }
 
         private void Delete_Click(object sender, System.Windows.RoutedEventArgs e)
