@@ -458,10 +458,10 @@ namespace Calculator
             }
             else if (mainPad.Opacity == 0.0 && contextMenuOpen == false && groupViewOpen == false)
             {
-                SlideTransition slideDisplayDownTransition = new SlideTransition();
-                slideDisplayDownTransition.Mode = SlideTransitionMode.SlideUpFadeIn;
+                SlideTransition slideMainPadTrans = new SlideTransition();
+                slideMainPadTrans.Mode = SlideTransitionMode.SlideUpFadeIn;
 
-                ITransition trans = slideDisplayDownTransition.GetTransition(mainPad);
+                ITransition trans = slideMainPadTrans.GetTransition(mainPad);
                 trans.Completed += delegate
                 {
                     trans.Stop();
@@ -760,8 +760,7 @@ namespace Calculator
 
             sortedList.Sort();
 
-            // Cast to object so that this is a reference comparison against the menu item.
-            if ((object)sender == sortDescMenuItem)
+            if (sender == sortDescMenuItem)
             {
                 sortedList.Reverse();
             }
@@ -1156,36 +1155,36 @@ namespace Calculator
             SetDisplay();
 
             //animate the switching of display values
-            SlideTransition slideInDisplaySwitch = new SlideTransition();
-            slideInDisplaySwitch.Mode = SlideTransitionMode.SlideDownFadeOut;
-            ITransition trans = slideInDisplaySwitch.GetTransition(mainDisplay);
+            SlideTransition slideOutDisplay = new SlideTransition();
+            slideOutDisplay.Mode = SlideTransitionMode.SlideDownFadeOut;
+            ITransition trans = slideOutDisplay.GetTransition(mainDisplay);
             trans.Completed += delegate
             {
                 trans.Stop();
             };
             trans.Begin();
 
-            SlideTransition slideInConvertedDisplaySwitch = new SlideTransition();
-            slideInConvertedDisplaySwitch.Mode = SlideTransitionMode.SlideUpFadeIn;
-            ITransition trans2 = slideInConvertedDisplaySwitch.GetTransition(mainDisplay);
+            SlideTransition slideInDisplay = new SlideTransition();
+            slideInDisplay.Mode = SlideTransitionMode.SlideUpFadeIn;
+            ITransition trans2 = slideInDisplay.GetTransition(mainDisplay);
             trans2.Completed += delegate
             {
                 trans2.Stop();
             };
             trans2.Begin();
 
-            SlideTransition slideDownConvertedDisplay = new SlideTransition();
-            slideDownConvertedDisplay.Mode = SlideTransitionMode.SlideUpFadeOut;
-            ITransition trans3 = slideDownConvertedDisplay.GetTransition(convertedDisplay);
+            SlideTransition slideOutConvertedDisplay = new SlideTransition();
+            slideOutConvertedDisplay.Mode = SlideTransitionMode.SlideUpFadeOut;
+            ITransition trans3 = slideOutConvertedDisplay.GetTransition(convertedDisplay);
             trans3.Completed += delegate
             {
                 trans3.Stop();
             };
             trans3.Begin();
 
-            SlideTransition slideUpConvertedDisplay = new SlideTransition();
-            slideUpConvertedDisplay.Mode = SlideTransitionMode.SlideDownFadeIn;
-            ITransition trans4 = slideUpConvertedDisplay.GetTransition(convertedDisplay);
+            SlideTransition slideInConvertedDisplay = new SlideTransition();
+            slideInConvertedDisplay.Mode = SlideTransitionMode.SlideDownFadeIn;
+            ITransition trans4 = slideInConvertedDisplay.GetTransition(convertedDisplay);
             trans4.Completed += delegate
             {
                 trans4.Stop();
@@ -1412,9 +1411,8 @@ namespace Calculator
                     if ((((System.Windows.Controls.Button)sender).Name).ToString() == "clearBackward" && state.DisplayString != "0")
                     {
                         state.DisplayString = state.DisplayString.Remove(state.DisplayString.Length - 1, 1);
-                        // When the last exponent digit is removed, "E" is dropped too. For
-                        // example, "2E+5" → "2E+" → "2E". The 'E' is removed, leaving "2E" ending
-                        // without 'E'... only the single trailing E is dropped.
+                        // When the removal leaves a trailing "E", that is dropped too, so "2E+"
+                        // becomes "2".
                         if (state.DisplayString.EndsWith("E"))
                         {
                             state.DisplayString = state.DisplayString.Remove(state.DisplayString.Length - 1, 1);
@@ -2605,7 +2603,7 @@ namespace Calculator
         private void ConvertHeader_Tap(object sender, GestureEventArgs e)
         {
             // The tapped header chooses which side will be replaced.
-            bool fromSelection = (((TextBlock)(sender as TextBlock)).Name).ToString() == "convertFrom1" ? true : false;
+            bool fromSelection = (sender as TextBlock).Name == "convertFrom1";
             // The first tap opens the list; a tap on the other header switches sides; a tap on the
             // same header closes it.
             if (unitsView.Opacity == 0.0)
