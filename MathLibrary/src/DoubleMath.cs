@@ -115,7 +115,7 @@ namespace MathLibrary
             {
                 function = functionOut.Substring(functionOut.LastIndexOf(" ") + 1);
                 argument = DoubleFunctions.PreFunction(function, argument, degrees);
-                functionOut = functionOut.LastIndexOf(" ") >= 0 ? functionOut.Substring(0, functionOut.LastIndexOf(" ")) : "";
+                functionOut = functionOut.Substring(0, Math.Max(functionOut.LastIndexOf(" "), 0));
             }
 
             result = argument;

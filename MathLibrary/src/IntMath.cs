@@ -108,7 +108,7 @@ namespace MathLibrary
                 function = functionOut.Substring(functionOut.LastIndexOf(" ") + 1);
                 argument = IntFunctions.PreFunction(function, argument, wordLength);
                 argument = IntMath.CheckWordSize(argument, wordLength);
-                functionOut = functionOut.LastIndexOf(" ") >= 0 ? functionOut.Substring(0, functionOut.LastIndexOf(" ")) : "";
+                functionOut = functionOut.Substring(0, Math.Max(functionOut.LastIndexOf(" "), 0));
             }
             result = argument;
         }

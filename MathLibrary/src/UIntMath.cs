@@ -95,7 +95,7 @@ namespace MathLibrary
                 function = functionOut.Substring(functionOut.LastIndexOf(" ") + 1);
                 argument = UIntFunctions.PreFunction(function, argument, wordLength);
                 argument = UIntMath.CheckWordSize(argument, wordLength);
-                functionOut = functionOut.LastIndexOf(" ") >= 0 ? functionOut.Substring(0, functionOut.LastIndexOf(" ")) : "";
+                functionOut = functionOut.Substring(0, Math.Max(functionOut.LastIndexOf(" "), 0));
             }
             result = argument;
         }
